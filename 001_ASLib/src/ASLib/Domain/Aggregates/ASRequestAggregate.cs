@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using PelteLin.NET.Dapper.Domain.Aggregates;
+using SelvaLix.Domain.Entities;
+
+namespace SelvaLix.Domain.Aggregates
+{
+    public class ASRequestAggregate : Aggregate<ASRequest>
+    {
+        public ASRequestAggregate() : base()
+        {
+
+        }
+
+        public ASRequestAggregate(IEnumerable<ASRequest> collection) : base()
+        {
+            this.AddRange(collection);
+        }
+        private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+    }
+}

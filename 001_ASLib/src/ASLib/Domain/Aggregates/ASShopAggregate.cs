@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using PelteLin.NET.Dapper.Domain.Aggregates;
+using SelvaLix.Domain.Entities;
+
+
+namespace SelvaLix.Domain.Aggregates
+{
+    public class ASShopAggregate : Aggregate<ASShop>
+    {
+        public ASShopAggregate() : base()
+        {
+
+        }
+
+        public ASShopAggregate(IEnumerable<ASShop> collection) : base()
+        {
+            this.AddRange(collection);
+        }
+        private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+    }
+}

@@ -1,0 +1,132 @@
+using log4net;
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace ZalviLix.EventEngine.XTableSyncModules {
+    public class SyncField {
+        #region "Parameter"
+        private string fieldType;
+        private long maxLength;
+        private bool useAtTarget = true;
+
+        public string Fieldname { get; set; }
+        public string FieldType {
+            get { return fieldType; }
+            set {
+                fieldType = value.ToLower();
+            }
+        }
+        public int Order { get; set; }
+        public bool IsPrimaryField { get; set; }
+        public bool UseAtTarget { get { return useAtTarget; }
+            set {
+                useAtTarget = value;
+            } }
+        public long MaxLength {
+            get { return maxLength; }
+            set {
+                maxLength = value;
+            } }
+        public int Precision { get; set; }
+        public int Scale { get; set; }
+        public bool IsInteger { get { return this.FieldType.ToLower().Contains("int"); } }
+        public bool IsString { get { return this.FieldType.ToLower().Contains("string"); } }
+        public bool IsDouble { get { return this.FieldType.ToLower().Contains("double") || this.FieldType.ToLower().Contains("decimal"); } }
+        public bool IsDateTime { get { return this.FieldType.ToLower().Contains("datetime"); } }
+        public bool AllowDBNull { get; set; }
+        #endregion
+
+
+
+        #region "Constructors"
+        public SyncField(string fieldname, string datatype, int maxlen, bool isPrimary, bool allowDBNull, int order) {
+            this.Fieldname = fieldname;
+            this.FieldType = datatype;
+            this.MaxLength = maxlen;
+            this.IsPrimaryField = isPrimary;
+            this.AllowDBNull = allowDBNull;
+            this.Order = order;
+        }
+        #endregion
+
+
+
+        #region "Definition of data types for different systems"
+        public string getColumnDefinitionForMySql() { // https://dev.mysql.com/doc/refman/8.0/en/data-types.html
+            string defstr = CaltaLia.NET.SWUtilMySql.fitMySqlName(this.Fieldname) + " ";
+            switch (this.FieldType.ToLower()) {
+                case "char": case "varchar":
+                case "nchar": case "nvarchar":
+                case "binary": case "varbinary":
+                    defstr += this.FieldType.ToUpper() + "(" + (this.MaxLength < 0 ? "8000" : this.MaxLength.ToString()) + ")";
+                    break;
+                case "text": case "ntext": case "longtext":
+                    defstr += "LONGTEXT"; break;
+                case "bit": case "tinyint": case "smallint": case "int": case "bigint":
+                    defstr += this.FieldType.ToUpper(); break;
+                case "money":
+                    defstr += "NUMERIC(19,4)"; break;
+                case "real": case "double": case "float": case "numeric": case "decimal":
+                    defstr += this.FieldType.ToUpper() + "(" + this.Precision + "," + (this.Scale < 0 ? 4 : this.Scale) + ")"; break;
+                case "datetime2":
+                    defstr += "DATETIME"; break;
+                case "smalldatetime":
+                    defstr += "TIMESTAMP"; break;
+                case "datetime": case "time": case "year":
+                    defstr += this.FieldType.ToUpper(); break;
+                case "image":
+                    defstr += "LONGBLOB"; break;
+                case "sql_variant":
+                    defstr += "BLOB"; break;
+                case "#timestamp#":
+                    defstr += "VARCHAR(30)"; break;
+                default:
+                    defstr += this.FieldType + " "; break;
+            }
+            
+            if (!this.AllowDBNull) defstr += " NOT NULL";
+
+            log.Debug(String.Format("Field {0} with type {1} returns DATATYPE for MySql: {2}", this.Fieldname, this.fieldType, defstr));
+            return defstr;
+        }
+
+        public string getColumnDefinitionForMSSQL() { // https://docs.microsoft.com/en-us/sql/t-sql/data-types/data-types-transact-sql?view=sql-server-ver15
+            string defstr = PelteLin.NET.SWUtilDB.fitMSSQLName(this.Fieldname) + " ";
+            switch (this.FieldType.ToLower()) {
+                case "char": case "varchar": case "binary": case "varbinary": case "text":
+                    defstr += this.FieldType + "(" + (this.MaxLength < 0 || this.MaxLength > 8000 ? "max" : this.MaxLength.ToString()) + ")"; break;
+                case "nchar": case "nvarchar": case "ntext":
+                    defstr += this.FieldType + "(" + (this.MaxLength < 0 || this.MaxLength > 4000 ? "max" : this.MaxLength.ToString()) + ")"; break;
+                case "longtext":
+                    defstr += "nvarchar(" + (this.MaxLength < 0 || this.MaxLength > 4000 ? "max" : this.MaxLength.ToString()) + ")"; break;
+                case "bit": case "tinyint": case "smallint": case "int": case "bigint": case "real": case "money":
+                case "datetime2": case "datetime": case "time": case "smalldatetime":
+                case "image": case "sql_variant":
+                    defstr += this.FieldType;
+                    break;
+                case "year":
+                    defstr += "smallint";
+                    break;
+                case "#timestamp#":
+                    defstr += "varchar(30)"; break;
+                case "numeric": case "decimal":
+                    defstr += this.FieldType + "(" + this.Precision + "," + this.Scale + ")"; break;
+                case "float": case "double":
+                    defstr += this.FieldType + "(" + this.Precision + ")"; break;
+                default:
+                    defstr += this.FieldType + " "; break;
+            }
+
+            if (!this.AllowDBNull) defstr += " NOT NULL";
+
+            log.Debug(String.Format("Field {0} with type {1} returns DATATYPE for MSSQL: {2}", this.Fieldname, this.fieldType, defstr));
+            return defstr;
+        }
+        #endregion
+
+        #region "Static variables"
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        #endregion
+    }
+}
