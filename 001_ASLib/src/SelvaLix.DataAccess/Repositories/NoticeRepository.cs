@@ -1,7 +1,5 @@
 namespace SelvaLix.DataAccess.Repositories
 {
-    using PelteLin.NET.Dapper.DataAccess.Bases;
-    using PelteLin.Utility;
     using System.Data;
     using SelvaLix.Domain.Entities;
     using SelvaLix.Domain.Aggregates;

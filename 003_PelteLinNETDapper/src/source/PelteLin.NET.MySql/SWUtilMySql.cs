@@ -186,7 +186,7 @@ namespace CaltaLia.NET
         /// <param name="field">requested field</param>
         /// <param name="defValue"> default value if value can not be found</param>
         /// <returns>integer value</returns>
-        public static int getIntegerByQuery(string connectionStr, string sql, string field, int defValue)
+        public static int getIntegerByQuery(string connectionStr, string sql, string field, int defValue = 0)
         {
             int ret = defValue;
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using System.Collections.Generic;
+using CaltaLia.NET;
 
 namespace PelteLin.NET
 {
