@@ -789,7 +789,7 @@ namespace CaltaLia.NET
 									}
 									if (collection.MyDefs[Index].Coded)
 									{
-										iVal = SWsecurity.unscramble(iVal);
+										iVal = SWUtil.unscrambleText(iVal);
 									}
 									if (iVal != null)
 									{
@@ -1074,7 +1074,7 @@ namespace CaltaLia.NET
 							{
 								if (collection.MyDefs[Index].Coded)
 								{
-									sRet = SWsecurity.scramble(fStringValue);
+									sRet = SWUtil.scrambleText(fStringValue);
 								}
 								else
 								{

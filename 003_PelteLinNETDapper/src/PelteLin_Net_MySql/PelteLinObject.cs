@@ -14,6 +14,14 @@ namespace CaltaLia.NET
 		private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		/// <summary>
+		/// states as PelteLinObjects reads them: new, loaded, to be deleted, deleted (= ObjectStates)
+		/// </summary>
+		public const int I = ObjectStates.OS_NEW;
+		public const int G = ObjectStates.OS_LOADED;
+		public const int D = ObjectStates.OS_DELETE;
+		public const int U = ObjectStates.OS_DELETED;
+
+		/// <summary>
 		/// returns the collection in which this PelteLinObject is contained. 
 		/// </summary>
 		public virtual PelteLinObjects Collection
@@ -243,7 +251,6 @@ namespace CaltaLia.NET
 						if (type == 0)
 						{
 							ds.execSQL();
-							collection.addIns();
 						}
 						else if (type == 1)
 						{
@@ -297,7 +304,6 @@ namespace CaltaLia.NET
 							{
 								ds.SQL = sqlSTMT;
 								ds.execSQL();
-								collection.addUpd();
 
 								fState = ObjectStates.OS_LOADED;
 								fChanged = false;
@@ -327,7 +333,6 @@ namespace CaltaLia.NET
 					try
 					{
 						ds.execSQL();
-						collection.addDel();
 						fState = ObjectStates.OS_DELETED;
 						fInfo = ObjectInfo.LASTINFO_delete;
 						fChanged = false;

@@ -557,8 +557,7 @@ namespace CaltaLia.NET
             }
             try
             {
-                this.fSQL = "WITH Ordered AS (SELECT ROW_NUMBER() OVER (ORDER BY " + order + ") AS RowNumber, * FROM " + tablename + " " + where_with_where + ")";
-                this.fSQL = this.fSQL + "SELECT * FROM Ordered WHERE RowNumber between " + lPos + " and " + (lPos + cnt - 1) + ";";
+                this.fSQL = "SELECT * FROM " + tablename + " " + where_with_where + " ORDER BY " + order + " LIMIT " + (lPos - 1) + ", " + cnt;
 
                 sjQuery.SQL = this.fSQL;
                 sjQuery.open();
@@ -638,7 +637,7 @@ namespace CaltaLia.NET
                 {
                     throw new PelteLinException("readPartFromDB: no query set.");
                 }
-                this.fSQL = "select * from (select a.*, rownum r from (" + this.partQuery + ") a where rownum < " + (lPos + cnt) + ") b where r >= " + lPos;
+                this.fSQL = this.partQuery + " limit " + (lPos - 1) + ", " + cnt;
 
                 sjQuery.SQL = this.fSQL;
                 sjQuery.open();
@@ -1200,7 +1199,7 @@ namespace CaltaLia.NET
             }
             try
             {
-                ret = this.readPartFromDB(dbp, this.listpos, this.listlen);
+                ret = this.readPartFromDB(dbp, this.listpos + 1, this.listlen);
             }
             catch (Exception e)
             {
@@ -1347,13 +1346,11 @@ namespace CaltaLia.NET
                     }
                     else
                     {
-                        obj.State = PelteLinObject.G;
-                        obj.setOrgData();
                         for (int i = 0; i < Count; i++)
                         {
                             if ((this[i] as T).getFieldByName(idField).AsString == id)
                             {
-                                this[i] = obj;
+                                (this[i] as T).fromJSON($"{{" + jsonObject + $"}}");
                                 break;
                             }
                         }
