@@ -3668,13 +3668,13 @@ ALTER TABLE tblPKeyGenConf ADD CONSTRAINT tblPKeyGenConf_tblPLicence
             // Do a rebuild of WASActivationSlots
             if(_retFunc)
             {
-                SlotUpdater s = new SlotUpdater(ASConfiguration.ConnectionString);
+                SlotUpdater s = new SlotUpdater(connectionstring);
                 int n = s.processSlotUpdate(true);
                 log.Debug(string.Format("SlotUpdater has processed {0} Activations", n));
             }
             if (_retFunc)
             {
-                List<SelvaLix.Domain.Entities.CompanyInformation> _info = CompanyInformationService.getByQuery(ASConfiguration.ConnectionString,
+                List<SelvaLix.Domain.Entities.CompanyInformation> _info = CompanyInformationService.getByQuery(connectionstring,
                     "SELECT * FROM tblCompanyInformation WHERE LogoImg IS NULL AND Logo IS NOT NULL;");
                 if (_info != null && _info.Count > 0)
                 {
@@ -3682,7 +3682,7 @@ ALTER TABLE tblPKeyGenConf ADD CONSTRAINT tblPKeyGenConf_tblPLicence
                    
                     if (System.IO.File.Exists(logofile))
                     {
-                        if (CompanyInformationService.storeLogo(ASConfiguration.ConnectionString,
+                        if (CompanyInformationService.storeLogo(connectionstring,
                                 logofile, _info[0]))
                         {
                             log.Debug(string.Format("Logo-File {0} successfully stored in the database", logofile));

@@ -89,7 +89,7 @@ namespace SelvaLix.Impl
                                 log.Debug(string.Format("Looking for Activations that have not been prepared (Act with Hist-Entry but without Link-Entries)..."));
                                 allact = actserv.LoadByQuery(string.Format(@"
 
-select a.* 
+select distinct a.* 
 from tblWASActivation a 
 inner join tblHistory h on h.idxWASActivation = a.idWASActivation
 where a.idWASActivation not in

@@ -12,7 +12,6 @@ using MySql.Data.MySqlClient;
 using SelvaLix.Domain.Aggregates;
 using SelvaLix.Domain.Entities;
 using SelvaLix.Domain.Enumerations;
-using SelvaLix.Domain.Repositories;
 using SelvaLix.Domain.BObjects;
 using SelvaLix.DataAccess.Repositories;
 using SelvaLix.Domain.Services;

@@ -671,7 +671,7 @@ namespace SelvaLix.service
 
                 if (result != 0)
                 {
-                    log.Warn(String.Format("Importing project files failed with: {0}", WebFrontendHelper.GetRequestResultString(result.ToString())));
+                    log.Warn(String.Format("Importing project files failed with: {0}", WebFrontendHelper.GetRequestResultString(result.ToString(), 0)));
                 }
             }
             catch (Exception exp)
@@ -906,7 +906,7 @@ namespace SelvaLix.service
             pim.Projectname = projectname;
             if (languagecode > 0)
             {
-                pim.Msg = LanguageCollection.getTextForID("english", code, param1, param2, param3);
+                pim.Msg = LanguageCollection.getTextForID("english", languagecode, param1, param2, param3);
             }
             else
             {
