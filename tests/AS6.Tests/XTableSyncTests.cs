@@ -7,7 +7,7 @@ using ZalviLix.EventEngine.XTableSyncModules;
 namespace AS6.Tests
 {
     /// <summary>
-    /// Job L1: XTableSyncWorker.DoTheSync copies/syncs one table MySQL -> MySQL (MariaDB).
+    /// Job L1: XTableSyncWorker.DoTheSync copies/syncs one table MySQL -> MySQL (MariaDB) and MS SQL (the stand-in) -> MySQL.
     /// </summary>
     public class XTableSyncTests
     {
@@ -22,9 +22,9 @@ namespace AS6.Tests
                 TestDb.Exec(src, $"INSERT INTO tblSyncItem (id, name, amount, TS) VALUES ({i}, 'name{i}', {i}.5, '2020-01-01 10:00:00')");
         }
 
-        private int Sync(string ctrlField, int mirrorMode = TableSyncConst.LOCALMIRRORMODE_IGNORE)
+        private int Sync(string ctrlField, int mirrorMode = TableSyncConst.LOCALMIRRORMODE_IGNORE, string source = null)
         {
-            var worker = new XTableSyncWorker(src, "tblSyncItem", TableSyncConst.TS_DBType.MySql, tgt, "tblSyncItem", TableSyncConst.TS_DBType.MySql,
+            var worker = new XTableSyncWorker(source ?? src, "tblSyncItem", source == null ? TableSyncConst.TS_DBType.MySql : TableSyncConst.TS_DBType.MSSQL, tgt, "tblSyncItem", TableSyncConst.TS_DBType.MySql,
                 "TS", ctrlField, "", mirrorMode, "tblSyncItem_LM", false);
             worker.SyncProgress += (s, e) => progress.Add(e);
             string msg = "";
@@ -130,6 +130,32 @@ namespace AS6.Tests
             finally
             {
                 TestDb.Exec(other, "DROP DATABASE as6_sync_other");
+            }
+        }
+
+        /// <summary>
+        /// MS SQL source: the MS SQL stand-in (stubs/MssqlStandIn) over a MariaDB database of this test; BINARY(8) is its rowversion.
+        /// </summary>
+        [Fact]
+        public void MSSQLSource_FirstCopyAndRerunReachTarget()
+        {
+            string ms = TestDb.Create("as6_sync_ms");
+            TestDb.Exec(ms, "CREATE TABLE tblSyncItem (id INT NOT NULL PRIMARY KEY, name VARCHAR(20), amount DECIMAL(10,2), TS BINARY(8) NOT NULL)");
+            for (int i = 1; i <= 10; i++)
+                TestDb.Exec(ms, $"INSERT INTO tblSyncItem VALUES ({i}, 'name{i}', {i}.5, UNHEX('00000000000007D{i % 10}'))");
+
+            using (var standIn = new MssqlStandInProcess(ms))
+            {
+                Assert.Equal(0, Sync("Ctrl", source: standIn.ConnectionString));
+                Assert.Equal(Rows(ms), Rows(tgt));
+                Assert.Equal("0x00000000000007D1", Rows(tgt, "TS")[0]);
+
+                TestDb.Exec(ms, "INSERT INTO tblSyncItem VALUES (11, 'new', 1.25, UNHEX('0000000000000800'))");
+                TestDb.Exec(ms, "UPDATE tblSyncItem SET name = 'changed', TS = UNHEX('0000000000000801') WHERE id = 2");
+                TestDb.Exec(ms, "DELETE FROM tblSyncItem WHERE id = 3");
+
+                Assert.Equal(0, Sync("Ctrl", source: standIn.ConnectionString));
+                Assert.Equal(Rows(ms), Rows(tgt));
             }
         }
     }

@@ -246,7 +246,7 @@ namespace CaltaLia.NET
             string sPath = inpath;
             if(!sPath.EndsWith("\\") && !sPath.EndsWith("/"))
             {
-                sPath += "\\";
+                sPath += System.IO.Path.DirectorySeparatorChar;
             }
             return sPath;
         }

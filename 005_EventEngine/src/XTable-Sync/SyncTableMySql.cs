@@ -76,7 +76,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
 select COLUMN_NAME, DATA_TYPE, character_maximum_length, 
         is_nullable, ordinal_position, numeric_precision, numeric_scale 
 FROM INFORMATION_SCHEMA.COLUMNS IC 
-WHERE TABLE_NAME = @tablename", con))
+WHERE TABLE_NAME = @tablename AND TABLE_SCHEMA = DATABASE()", con))
                     {
                         cmd.Parameters.AddWithValue("@tablename", Tablename);
                         using (var sdr = cmd.ExecuteReader())
@@ -191,6 +191,7 @@ WHERE TABLE_NAME = @tablename", con))
                     if (!expectManyChanges)
                     {
                         DbDataReader tdr = stSrc.lookup1Row(dr);
+                        tdr.Read();
                         buildInsertCommand(cmd, tdr, stSrc);
                         tdr.Dispose();
                     }
@@ -216,6 +217,7 @@ WHERE TABLE_NAME = @tablename", con))
                     if (!expectManyChanges)
                     {
                         DbDataReader tdr = stSrc.lookup1Row(dr);
+                        tdr.Read();
                         buildUpdateCommand(cmd, tdr, stSrc);
                         tdr.Dispose();
                     }
@@ -237,7 +239,7 @@ WHERE TABLE_NAME = @tablename", con))
             if (!String.IsNullOrEmpty(alterStmt))
             {
                 expectManyChanges = true;
-                if (SWUtilMySql.execQuery(this.ConnectionString, alterStmt) == 1)
+                if (SWUtilMySql.execQuery(this.ConnectionString, alterStmt) >= 0)
                 {
                     log.Debug(getLogPrefix() + @"Modifying table " + Tablename + @" seems to have succeeded.");
                 }
@@ -449,7 +451,7 @@ WHERE TABLE_NAME = @tablename", con))
             {
                 string qToDel = getQueryUsingLocalMirrorToDel(this.LocalMirrorTable.LocalMirrorTablename, this.WhereFilter, true);
 
-                cis["ToDeleteLM"].value = SWUtilMySql.getIntegerByQuery(this.ConnectionString,
+                cis["ToDeleteLM"].value = (int)SWUtilMySql.getLongByQuery(this.ConnectionString,
                                               qToDel, "anz", -1);
 
                 log.Debug(getLogPrefix() + @"There are " + cis["ToDeleteLM"].value +
@@ -615,9 +617,9 @@ WHERE TABLE_NAME = @tablename", con))
             string alterStmt = string.Empty;
             Boolean handledControlFieldInFields = false;
             Int32 identicalFields = 0;
-            foreach (SyncField sf in dbfields)
+            foreach (SyncField sf in otherdbtable.DBFields)
             {
-                SyncField df = otherdbtable.GetDBFieldByName(sf.Fieldname);
+                SyncField df = this.GetDBFieldByName(sf.Fieldname);
                 if (df == null)
                 {
                     if (sf.IsPrimaryField)
@@ -969,7 +971,7 @@ UPDATE
                         }
                         cmd.Parameters.AddWithValue("@parTS", dr[this.TimestampField]);
                         q = cmd.CommandText;
-                        if (cmd.ExecuteNonQuery() == 1)
+                        if (cmd.ExecuteNonQuery() > 0)
                         {
                             OK = true;
                         }
@@ -1054,6 +1056,7 @@ UPDATE
                                                 if (target_Ts == getTimestampContent(dr))
                                                 {
                                                     cis["Identical"].Inc();
+                                                    if (this.DoDeletes && !this.LocalMirrorTable.UseLocalMirror) stTarget.updateInTarget(dr, this.ExpectManyChanges, this);
                                                 }
                                                 else
                                                 {
@@ -1071,6 +1074,7 @@ UPDATE
                                             else
                                             {
                                                 cis["Identical"].Inc();
+                                                if (this.DoDeletes && !this.LocalMirrorTable.UseLocalMirror) stTarget.updateInTarget(dr, this.ExpectManyChanges, this);
                                             }
                                         if (this.LocalMirrorTable.FillLocalMirror)
                                         {
@@ -1118,7 +1122,7 @@ UPDATE
                     }
                 }
                 this.MyWorker.Progress(String.Format("{1}{0}", this.Tablename, String.IsNullOrEmpty(this.ThreadId) ? string.Empty : string.Format("Thread{0} ", this.ThreadId)),
-                                        hadErrorsAtSyncing ? -1 : 0, this.NoOfSourceRows, true);
+                                        hadErrorsAtSyncing || cis["Errors"].value > 0 ? -1 : 0, this.NoOfSourceRows, true);
             }
             catch (Exception e)
             {

@@ -1,5 +1,6 @@
 using log4net;
 using PelteLin.NET;
+using CaltaLia.NET;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

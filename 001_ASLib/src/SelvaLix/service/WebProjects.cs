@@ -121,6 +121,7 @@ namespace SelvaLix.service
                         continue;
                     }
 
+                    bool allRead = true;
                     Dictionary<string, DateTime> usedFiles = new Dictionary<string, DateTime>();
                     usedFiles[configFile] = File.GetLastWriteTimeUtc(configFile);
                     foreach (XmlNode projectnode in projectnodes)
@@ -131,6 +132,7 @@ namespace SelvaLix.service
                         if (res != 0)
                         {
                             log.Error(string.Format("Reading project {0} of {1} failed with {2}", project.Projectname, configFile, res));
+                            allRead = false;
                             if (ret == 0)
                             {
                                 ret = res;
@@ -152,9 +154,12 @@ namespace SelvaLix.service
                             this.Add(project);
                         }
                     }
-                    lock (importedFiles)
+                    if (allRead)   // a file with errors is read again next time (e.g. its workflow file may have been added)
                     {
-                        getImportedFiles(connString)[configFile] = usedFiles;
+                        lock (importedFiles)
+                        {
+                            getImportedFiles(connString)[configFile] = usedFiles;
+                        }
                     }
                 }
 

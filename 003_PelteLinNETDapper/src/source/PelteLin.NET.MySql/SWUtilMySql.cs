@@ -1214,7 +1214,7 @@ namespace CaltaLia.NET
                 throw new Exception("Table name isn't specified!");
             }
 
-            cmd.CommandText = "SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @tableName";
+            cmd.CommandText = "SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @tableName AND TABLE_SCHEMA = DATABASE()";
             cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@tableName", tablename);
             object OBJ = cmd.ExecuteScalar();

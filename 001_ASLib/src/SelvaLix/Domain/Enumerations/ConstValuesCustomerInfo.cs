@@ -8,6 +8,5 @@ namespace SelvaLix.Domain.Enumerations
     {
         public const int OVERWRITE_IF_NOT_NULL = 1;     // = KEEPLAST
         public const int ALWAYS_INSERT_NEW = 2;         // = ALWAYS
-        public const int KEEP_FIRST = 3;                // = KEEPFIRST
     }
 }

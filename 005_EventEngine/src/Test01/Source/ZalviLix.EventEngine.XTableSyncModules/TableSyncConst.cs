@@ -43,6 +43,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
         public const int LOCALMIRRORMODE_IGNORE = 0;
         public const int LOCALMIRRORMODE_USE = 1;
         public const int LOCALMIRRORMODE_REBUILD = 2;
+        public static class TS_LocalMirrorMode { public const int NotUsed = LOCALMIRRORMODE_IGNORE, Update = LOCALMIRRORMODE_USE, Rebuild = LOCALMIRRORMODE_REBUILD; }
         #endregion
     }
 }

@@ -205,6 +205,10 @@ namespace SelvaLix.service
                         log.Error(String.Format("There are no hosting data availlable. Using settings for 'Free Basic'..."));
                     }
 
+                    // the hosting licence is the vendor's (its hosting database); this build has none of it, so it stays unlicensed
+                    winLic.Licensed = false;
+                    macLic.Licensed = false;
+
                 }
                 else
                 {
