@@ -10,39 +10,6 @@ namespace AS6.Tests
     public class ASDataLayerTests
     {
         [Fact]
-        public void CustomerInfoSavesWithNewIdAndUpdatesOnlyChangedColumns()
-        {
-            string cs = TestDb.Create("as6_data");
-            TestDb.Exec(cs, @"CREATE TABLE tblCustomerInfo(
-	idCustomerInfo int NOT NULL AUTO_INCREMENT, CompanyName nvarchar(250) NULL, FirstName nvarchar(250) NULL, LastName nvarchar(250) NULL,
-	Salutation nvarchar(250) NULL, AcademicTitle nvarchar(250) NULL, JobTitle nvarchar(250) NULL, StreetAddress1 nvarchar(250) NULL,
-	StreetAddress2 nvarchar(250) NULL, ZIP nvarchar(250) NULL, City nvarchar(250) NULL, State nvarchar(250) NULL, Country nvarchar(250) NULL,
-	Phone1 nvarchar(250) NULL, Phone2 nvarchar(250) NULL, eMail nvarchar(250) NULL, Language nvarchar(250) NULL, WebAddress nvarchar(250) NULL,
-	Newsletter1 boolean NULL DEFAULT 0, Newsletter2 boolean NULL DEFAULT 0, Newsletter3 boolean NULL DEFAULT 0, Newsletter4 boolean NULL DEFAULT 0,
-	Customer1 nvarchar(250) NULL, Customer2 nvarchar(250) NULL, EntryKey nvarchar(255) NULL, Projectname nvarchar(50) NULL,
-	Created datetime NULL DEFAULT CURRENT_TIMESTAMP, CreatedBy varchar(40) NULL, Modified datetime NULL ON UPDATE CURRENT_TIMESTAMP, ModifiedBy varchar(40) NULL,
-	CustomerNumber nvarchar(250) NULL, AddressType int NULL, PRIMARY KEY (idCustomerInfo))");
-            using (MySqlConnection con = new MySqlConnection(cs))
-            {
-                ASCustomerInfoService svc = new ASCustomerInfoService(con);
-                ASCustomerInfo ci = new ASCustomerInfo { CompanyName = "ACME", EntryKey = "K-1", Newsletter2 = true, AddressType = 1 };
-                Assert.True(svc.Save(ci));
-                Assert.True(ci.idCustomerInfo > 0);
-
-                ASCustomerInfo loaded = svc.LoadByQuery("select * from tblCustomerInfo where idCustomerInfo = " + ci.idCustomerInfo)[0];
-                Assert.Equal("ACME", loaded.CompanyName);
-                Assert.True(loaded.Newsletter2);
-                TestDb.Exec(cs, "update tblCustomerInfo set City = 'Berlin'");
-                loaded.Phone1 = "123";
-                Assert.True(svc.Save(loaded));   // sends only Phone1: the City written meanwhile stays
-
-                ASCustomerInfo again = svc.LoadByQuery("select * from tblCustomerInfo where idCustomerInfo = " + ci.idCustomerInfo)[0];
-                Assert.Equal("Berlin", again.City);
-                Assert.Equal("123", again.Phone1);
-            }
-        }
-
-        [Fact]
         public void GetOrAddSectionAddsOnceThenFindsTheSameSection()
         {
             string cs = TestDb.Create("as6_data_sect");

@@ -1,95 +1,77 @@
-using System.ComponentModel.DataAnnotations;
-using System.Linq;
 using MySql.Data.MySqlClient;
-using PelteLin.NET.Dapper.DataAccess.Repositories;
-using PelteLin.NET.Dapper.Domain.Entities;
-using PelteLin.NET.Dapper.Domain.Services;
+using SelvaLix.Domain.Aggregates;
+using SelvaLix.Domain.Entities;
+using SelvaLix.Domain.Services;
 using Xunit;
 
 namespace AS6.Tests
 {
-    // job L12: Repository / EntityService load, save (insert with new id, update of changed columns), delete
+    // job L12: Repository / EntityService load, save (insert with new id, update of changed columns), delete; through a 001 service
     public class RepositoryTests
     {
-        public class Item : Entity
+        private static string CreateCustomerInfoTable(string database)
         {
-            public Item() : base() { this._tablename = "tblItem"; }
-
-            private int _idItem;
-            [Key]
-            [Editable(false)]
-            public int idItem
-            {
-                get { return _idItem; }
-                set { if (_idItem != value) { _idItem = value; this.ChangedAttributes.Add("idItem"); } }
-            }
-            private string _Name;
-            public string Name
-            {
-                get { return _Name; }
-                set { if (_Name != value) { _Name = value; this.ChangedAttributes.Add("Name"); } }
-            }
-            private int _Amount;
-            public int Amount
-            {
-                get { return _Amount; }
-                set { if (_Amount != value) { _Amount = value; this.ChangedAttributes.Add("Amount"); } }
-            }
+            string cs = TestDb.Create(database);
+            TestDb.Exec(cs, @"CREATE TABLE tblCustomerInfo(
+	idCustomerInfo int NOT NULL AUTO_INCREMENT, CompanyName nvarchar(250) NULL, FirstName nvarchar(250) NULL, LastName nvarchar(250) NULL,
+	Salutation nvarchar(250) NULL, AcademicTitle nvarchar(250) NULL, JobTitle nvarchar(250) NULL, StreetAddress1 nvarchar(250) NULL,
+	StreetAddress2 nvarchar(250) NULL, ZIP nvarchar(250) NULL, City nvarchar(250) NULL, State nvarchar(250) NULL, Country nvarchar(250) NULL,
+	Phone1 nvarchar(250) NULL, Phone2 nvarchar(250) NULL, eMail nvarchar(250) NULL, Language nvarchar(250) NULL, WebAddress nvarchar(250) NULL,
+	Newsletter1 boolean NULL DEFAULT 0, Newsletter2 boolean NULL DEFAULT 0, Newsletter3 boolean NULL DEFAULT 0, Newsletter4 boolean NULL DEFAULT 0,
+	Customer1 nvarchar(250) NULL, Customer2 nvarchar(250) NULL, EntryKey nvarchar(255) NULL, Projectname nvarchar(50) NULL,
+	Created datetime NULL DEFAULT CURRENT_TIMESTAMP, CreatedBy varchar(40) NULL, Modified datetime NULL ON UPDATE CURRENT_TIMESTAMP, ModifiedBy varchar(40) NULL,
+	CustomerNumber nvarchar(250) NULL, AddressType int NULL, PRIMARY KEY (idCustomerInfo))");
+            return cs;
         }
 
-        public class ItemRepository : Repository
+        private static ASCustomerInfo Load(ASCustomerInfoService svc, int id)
         {
-            public ItemRepository(System.Data.IDbConnection con) : base(con) { }
-            public Item LoadById(int id) { return base.LoadByQuery<Item>("select * from tblItem where idItem = @id", null, new { id = id }).FirstOrDefault(); }
-        }
-
-        public class ItemService : EntityService<ItemRepository, Item>
-        {
-            public ItemService(System.Data.IDbConnection con) : base(new ItemRepository(con)) { }
-            public Item LoadById(int id) { return Repository.LoadById(id); }
+            ASCustomerInfoAggregate rows = svc.LoadByQuery("select * from tblCustomerInfo where idCustomerInfo = " + id);
+            return rows.Count > 0 ? rows[0] : null;
         }
 
         [Fact]
         public void SaveInsertsUpdatesChangedColumnsAndDeletes()
         {
-            string cs = TestDb.Create("as6_repository");
-            TestDb.Exec(cs, "create table tblItem (idItem int auto_increment primary key, Name varchar(50) not null, Amount int not null)");
+            string cs = CreateCustomerInfoTable("as6_repository");
             using (MySqlConnection con = new MySqlConnection(cs))
             {
-                ItemService svc = new ItemService(con);
-                Item item = new Item { Name = "first", Amount = 1 };
-                Assert.True(svc.Save(item));
-                Assert.True(item.idItem > 0);
-                Assert.Empty(item.ChangedAttributes);
+                ASCustomerInfoService svc = new ASCustomerInfoService(con);
+                ASCustomerInfo ci = new ASCustomerInfo { CompanyName = "ACME", EntryKey = "K-1", Newsletter2 = true, AddressType = 1 };
+                Assert.True(svc.Save(ci));
+                Assert.True(ci.idCustomerInfo > 0);
+                Assert.Empty(ci.ChangedAttributes);
 
-                Item a = svc.LoadById(item.idItem);
-                Item b = svc.LoadById(item.idItem);
+                ASCustomerInfo a = Load(svc, ci.idCustomerInfo);
+                ASCustomerInfo b = Load(svc, ci.idCustomerInfo);
                 Assert.Empty(a.ChangedAttributes);
-                a.Name = "changed";
-                b.Amount = 5;
+                Assert.True(a.Newsletter2);
+                a.City = "Berlin";
+                b.Phone1 = "123";
                 Assert.True(svc.Save(a));
-                Assert.True(svc.Save(b));   // sends only Amount: the Name saved through a stays
-                TestDb.Exec(cs, "update tblItem set Amount = 7");
+                Assert.True(svc.Save(b));   // sends only Phone1: the City saved through a stays
+                TestDb.Exec(cs, "update tblCustomerInfo set CompanyName = 'Other'");
                 Assert.True(svc.Save(b));   // nothing changed: nothing is sent
-                Item c = svc.LoadById(item.idItem);
-                Assert.Equal("changed", c.Name);
-                Assert.Equal(7, c.Amount);
+                ASCustomerInfo c = Load(svc, ci.idCustomerInfo);
+                Assert.Equal("Berlin", c.City);
+                Assert.Equal("123", c.Phone1);
+                Assert.Equal("Other", c.CompanyName);
 
                 Assert.True(svc.Delete(c));
-                Assert.Null(svc.LoadById(item.idItem));
+                Assert.Null(Load(svc, ci.idCustomerInfo));
             }
         }
 
         [Fact]
-        public void SaveOfAMissingRequiredValueFails()
+        public void SaveReportsAFailedStatement()
         {
-            string cs = TestDb.Create("as6_repository_err");
-            TestDb.Exec(cs, "create table tblItem (idItem int auto_increment primary key, Name varchar(50) not null, Amount int not null)");
+            string cs = CreateCustomerInfoTable("as6_repository_err");
+            TestDb.Exec(cs, "drop table tblCustomerInfo");
             using (MySqlConnection con = new MySqlConnection(cs))
             {
-                Item item = new Item { Amount = 1 };
-                Assert.False(new ItemService(con).Save(item));
-                Assert.Equal(0, item.idItem);
+                ASCustomerInfo ci = new ASCustomerInfo { CompanyName = "ACME" };
+                Assert.False(new ASCustomerInfoService(con).Save(ci));
+                Assert.Equal(0, ci.idCustomerInfo);
             }
         }
     }
