@@ -165,8 +165,8 @@ namespace SelvaLix.service
         #region Coding of the ASReq protocol
 
         /*
-         * The coding of the ASReq protocol: AES-256 (CBC) with a random IV, followed by a HMAC-SHA256
-         * over IV and cipher text (a wrong password gives "" when decoding), as Base64.
+         * The coding of the ASReq protocol: AES-256 (CBC) with a random IV in front, as Base64
+         * (a text that can't be decoded, as with a wrong password, gives "").
          * The keys are derived from the project password (and for the 8-variants from the ticket time)
          * by SHA-256 over a text naming the variant. Mac and Win variants differ in their key names.
          */
@@ -250,11 +250,11 @@ namespace SelvaLix.service
             }
         }
 
-        private static byte[] getKey(string use, string variant, string pw)
+        private static byte[] getKey(string variant, string pw)
         {
             using (SHA256 sha = SHA256.Create())
             {
-                return sha.ComputeHash(Encoding.UTF8.GetBytes(use + "#" + variant + "#" + pw));
+                return sha.ComputeHash(Encoding.UTF8.GetBytes(variant + "#" + pw));
             }
         }
 
@@ -265,23 +265,15 @@ namespace SelvaLix.service
             {
                 using (Aes aes = Aes.Create())
                 {
-                    aes.Key = getKey("enc", variant, pw);
+                    aes.Key = getKey(variant, pw);
                     aes.GenerateIV();
                     byte[] plain = Encoding.UTF8.GetBytes(text ?? string.Empty);
-                    byte[] cipher;
                     using (ICryptoTransform enc = aes.CreateEncryptor())
-                    {
-                        cipher = enc.TransformFinalBlock(plain, 0, plain.Length);
-                    }
                     using (MemoryStream ms = new MemoryStream())
                     {
                         ms.Write(aes.IV, 0, aes.IV.Length);
+                        byte[] cipher = enc.TransformFinalBlock(plain, 0, plain.Length);
                         ms.Write(cipher, 0, cipher.Length);
-                        using (HMACSHA256 hmac = new HMACSHA256(getKey("mac", variant, pw)))
-                        {
-                            byte[] mac = hmac.ComputeHash(ms.ToArray());
-                            ms.Write(mac, 0, mac.Length);
-                        }
                         result = Convert.ToBase64String(ms.ToArray());
                     }
                 }
@@ -301,35 +293,15 @@ namespace SelvaLix.service
                 if (!string.IsNullOrEmpty(text))
                 {
                     byte[] data = Convert.FromBase64String(text.Trim());
-                    if (data.Length >= 16 + 16 + 32)
+                    using (Aes aes = Aes.Create())
                     {
-                        byte[] mac;
-                        using (HMACSHA256 hmac = new HMACSHA256(getKey("mac", variant, pw)))
+                        aes.Key = getKey(variant, pw);
+                        byte[] iv = new byte[16];
+                        Array.Copy(data, 0, iv, 0, 16);
+                        aes.IV = iv;
+                        using (ICryptoTransform dec = aes.CreateDecryptor())
                         {
-                            mac = hmac.ComputeHash(data, 0, data.Length - 32);
-                        }
-                        int diff = 0;
-                        for (int i = 0; i < 32; i++)
-                        {
-                            diff |= mac[i] ^ data[data.Length - 32 + i];
-                        }
-                        if (diff == 0)
-                        {
-                            using (Aes aes = Aes.Create())
-                            {
-                                aes.Key = getKey("enc", variant, pw);
-                                byte[] iv = new byte[16];
-                                Array.Copy(data, 0, iv, 0, 16);
-                                aes.IV = iv;
-                                using (ICryptoTransform dec = aes.CreateDecryptor())
-                                {
-                                    result = Encoding.UTF8.GetString(dec.TransformFinalBlock(data, 16, data.Length - 16 - 32));
-                                }
-                            }
-                        }
-                        else
-                        {
-                            log.Debug(string.Format("Decoding a string for {0}: the password does not fit.", variant));
+                            result = Encoding.UTF8.GetString(dec.TransformFinalBlock(data, 16, data.Length - 16));
                         }
                     }
                 }
