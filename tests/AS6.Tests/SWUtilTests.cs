@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // job L13: SWUtil tickets and the SWUtilMySql query helpers
+    // job L13: SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing and the SWUtilMySql query helpers
     public class SWUtilTests
     {
         [Fact]
@@ -16,6 +16,42 @@ namespace AS6.Tests
             string old = SWUtil.scrambleTimestamp(DateTime.Now.ToUniversalTime().AddMinutes(-30), "K3yOne", 12);
             Assert.False(SWUtil.isTicketValid(old, "K3yOne", 5));
             Assert.True(SWUtil.isTicketValid(old, "K3yOne", 60));
+        }
+
+        [Fact]
+        public void ScrambledTextComesBackAtEveryLength()
+        {
+            for (int len = 1; len <= 12; len++)
+            {
+                string text = "Ab3dE6gH9jKm".Substring(0, len);
+                string scrambled = SWUtil.scrambleText(text);
+                Assert.NotEqual(text, scrambled);
+                Assert.Equal(text, SWUtil.unscrambleText(scrambled));
+            }
+        }
+
+        [Fact]
+        public void IsoDatesConfigDefaultsAndCountHelpers()
+        {
+            Assert.Equal(new DateTime(2024, 1, 31, 13, 45, 10), SWUtil.parseISO("2024-01-31T13:45:10"));
+            Assert.Equal(new DateTime(2024, 1, 31, 13, 45, 10, DateTimeKind.Utc).ToLocalTime(), SWUtil.parseISO("2024-01-31T13:45:10Z"));
+            Assert.Equal(DateTime.MinValue, SWUtil.getDateTimeFromISOString("31.01.2024"));
+            Assert.Equal("2024-01-31 13:45:10", SWUtil.getDateTimeToISOStr(new DateTime(2024, 1, 31, 13, 45, 10)));
+
+            Assert.Equal(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x.config"), SWUtil.getAppConfig("AS6NotSet", "x.config", true));
+            Assert.Equal(7, SWUtil.getAppConfig("AS6NotSet", 7));
+
+            CountHelpers helpers = new CountHelpers();
+            helpers.Start("copy", "tables");
+            helpers.IncrementCounter("copy", "Rows");
+            helpers.IncrementCounter("COPY", "rows");
+            System.Threading.Thread.Sleep(20);
+            helpers.End("copy");
+            TimeSpan duration = helpers.GetDuration("copy");
+            Assert.True(duration.TotalMilliseconds >= 15);
+            Assert.Equal(duration, helpers.GetDuration("Copy"));
+            Assert.Equal(2, helpers.GetCounter("copy", "ROWS"));
+            Assert.Single(helpers);
         }
 
         [Fact]

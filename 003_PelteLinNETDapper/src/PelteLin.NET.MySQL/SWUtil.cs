@@ -417,7 +417,7 @@ namespace CaltaLia.NET
             else
             {
                 s1 = sMain;
-                s2 = sAdd.Substring(0, sAdd.Length-2);
+                s2 = sAdd.Substring(0, sAdd.Length-1);
                 s3 = sAdd.Substring(sAdd.Length-1, 1);
             }
             if(s2.Equals(""))
