@@ -22,10 +22,10 @@ namespace AS6.Tests
                 TestDb.Exec(src, $"INSERT INTO tblSyncItem (id, name, amount, TS) VALUES ({i}, 'name{i}', {i}.5, '2020-01-01 10:00:00')");
         }
 
-        private int Sync(string ctrlField, int mirrorMode = TableSyncConst.LOCALMIRRORMODE_IGNORE, string source = null)
+        private int Sync(string ctrlField, int mirrorMode = TableSyncConst.LOCALMIRRORMODE_IGNORE, string source = null, bool ignoreSizeDifference = false)
         {
             var worker = new XTableSyncWorker(source ?? src, "tblSyncItem", source == null ? TableSyncConst.TS_DBType.MySql : TableSyncConst.TS_DBType.MSSQL, tgt, "tblSyncItem", TableSyncConst.TS_DBType.MySql,
-                "TS", ctrlField, "", mirrorMode, "tblSyncItem_LM", false);
+                "TS", ctrlField, "", mirrorMode, "tblSyncItem_LM", ignoreSizeDifference);
             worker.SyncProgress += (s, e) => progress.Add(e);
             string msg = "";
             return worker.DoTheSync(ref msg);
@@ -98,6 +98,20 @@ namespace AS6.Tests
 
             Assert.Equal(0, Sync("", TableSyncConst.LOCALMIRRORMODE_USE));
 
+            Assert.Equal(Rows(src), Rows(tgt));
+        }
+
+        [Fact]
+        public void LocalMirrorUse_TargetOfAnotherSizeIsRebuiltUnlessIgnored()
+        {
+            CreateSource(3);
+            Assert.Equal(0, Sync("", TableSyncConst.LOCALMIRRORMODE_USE));
+            TestDb.Exec(tgt, "INSERT INTO tblSyncItem (id, name, amount, TS) VALUES (99, 'extra', 1, '2020-01-01 10:00:00')");
+
+            Assert.Equal(0, Sync("", TableSyncConst.LOCALMIRRORMODE_USE, ignoreSizeDifference: true));
+            Assert.Equal(4, Rows(tgt).Count);
+
+            Assert.Equal(0, Sync("", TableSyncConst.LOCALMIRRORMODE_USE));
             Assert.Equal(Rows(src), Rows(tgt));
         }
 

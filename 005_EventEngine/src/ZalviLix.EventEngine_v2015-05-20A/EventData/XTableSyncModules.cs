@@ -145,6 +145,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                 // create instance of both syncing tables
                 SyncTable SourceTable = getSyncTable(this.dbtype_source, connectionstr_source, tablename_source, timestampFieldname, controlFieldname, true, NoOfRecsToInform);
                 SourceTable.setLocalMirror(this.localMirrorMode, this.localMirrorTablename);
+                SourceTable.IgnoreSizeDifferences = this.ignoreSizeDifferences;
                 SourceTable.WhereFilter = this.whereFilter;
                 SourceTable.ThreadId = ThreadId;
 
@@ -195,7 +196,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                         log.Debug(SourceTable.getLogPrefix() + "The local mirror table " + SourceTable.LocalMirrorTable.LocalMirrorTablename + " will be used.");
 
 
-                    if (this.ignoreSizeDifference)
+                    if (this.ignoreSizeDifferences)
                         log.Debug(SourceTable.getLogPrefix() + "Size differences between local mirror table " + SourceTable.LocalMirrorTable.LocalMirrorTablename +
                             " and target table " + this.targetTable + " will be ignored!");
                 }
