@@ -2553,6 +2553,7 @@ namespace SelvaLix.service
                                 projectXMLs.Add(myPrxml);
                             }
                         }
+                        MainModuleID = MainProjectXML != null ? MainProjectXML.MainModuleID : "";
                     }
                     else
                     {

@@ -1441,7 +1441,7 @@ where idToAcknowledge = {0}", ackID)) >= 0)
                         req3.Projectname = project;
                         req3.Requesttype = (int)ASReqtype.reqtypeModuleActivate;
                         req3.RunNo = 1;
-                        req3.Ticket = SWUtil.getTicket(sTicketKey1 + "<TEST_TICKET_PART>" + sTicketKey3);
+                        req3.Ticket = SWUtil.getTicket(sTicketKey1 + sCallTicketKey2 + sTicketKey3);
                         req3.LicData = "";
                         req3.LVSName = "";
                         req3.Code= "";
@@ -1905,7 +1905,6 @@ where Projectname = {0}
             catch (Exception x)
             {
                 log.Error("Worker:ChkLic failed.", x);
-                rCode = (int)ASReturnCodes.Ereserved;
             }
 
             // If isAbused flag is set do not return useful results
