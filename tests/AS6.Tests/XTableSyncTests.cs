@@ -116,6 +116,17 @@ namespace AS6.Tests
         }
 
         [Fact]
+        public void FirstCopy_DoubleAndLongblobValuesArriveWhole()
+        {
+            TestDb.Exec(src, "CREATE TABLE tblSyncItem (id INT NOT NULL PRIMARY KEY, dValue DOUBLE, FileContent LONGBLOB, TS TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP)");
+            TestDb.Exec(src, "INSERT INTO tblSyncItem (id, dValue, FileContent) VALUES (1, 1234.56789, REPEAT('x', 70000)), (2, 0.918273, UNHEX('00FF'))");
+
+            Assert.Equal(0, Sync(""));
+
+            Assert.Equal(Rows(src, "id, dValue, MD5(FileContent)"), Rows(tgt, "id, dValue, MD5(FileContent)"));
+        }
+
+        [Fact]
         public void FailedRows_ReportedByResultAndFinalProgress()
         {
             CreateSource(3);

@@ -58,8 +58,10 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
             switch (this.FieldType.ToLower()) {
                 case "char": case "varchar":
                 case "nchar": case "nvarchar":
-                case "binary": case "varbinary":
                     defstr += this.FieldType.ToUpper() + "(" + (this.MaxLength < 0 ? "8000" : this.MaxLength.ToString()) + ")";
+                    break;
+                case "binary": case "varbinary": // BLOB types and varbinary(max) are longer than a VARBINARY can be (65532)
+                    defstr += (this.MaxLength < 0 || this.MaxLength > 65532 ? "LONGBLOB" : this.FieldType.ToUpper() + "(" + this.MaxLength + ")");
                     break;
                 case "text": case "ntext": case "longtext":
                     defstr += "LONGTEXT"; break;
@@ -67,7 +69,9 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     defstr += this.FieldType.ToUpper(); break;
                 case "money":
                     defstr += "NUMERIC(19,4)"; break;
-                case "real": case "double": case "float": case "numeric": case "decimal":
+                case "double": case "float": // MySql DOUBLE is normalized to float, MS SQL float is double precision too
+                    defstr += "DOUBLE"; break;
+                case "real": case "numeric": case "decimal":
                     defstr += this.FieldType.ToUpper() + "(" + this.Precision + "," + (this.Scale < 0 ? 4 : this.Scale) + ")"; break;
                 case "datetime2":
                     defstr += "DATETIME"; break;
