@@ -96,6 +96,40 @@ namespace AS6.Tests
         }
 
         [Fact]
+        public void JsonRoundTripKeepsNullDatetimeAndTime()
+        {
+            string cs = TestDb.Create("as6_j_rows_json_null");
+            TestDb.Exec(cs, Table + "; alter table tblRow add Due datetime null, add At time null; insert into tblRow (Name, Amount) values ('alpha', 1)");
+            SJDBProperty dbp = new SJDBProperty(cs, "tester");
+            PelteLinObjects rows = NewRows();
+            rows.FieldDefs.Add(new SWDataFieldDef { Fieldname = "Due", Fieldtype = PelteLinException.SWB_DIRECT_FIELD, Datatype = PelteLinException.SWB_DT_TIMESTAMP, AllowedNULL = true });
+            rows.FieldDefs.Add(new SWDataFieldDef { Fieldname = "At", Fieldtype = PelteLinException.SWB_DIRECT_FIELD, Datatype = PelteLinException.SWB_DT_TIME, AllowedNULL = true });
+            Assert.True(rows.readCollFromDB(dbp, "select * from tblRow"));
+
+            rows.fromJSON<Row>(rows.toJSON());
+
+            Assert.True(((PelteLinObject)rows[0]).getFieldByName("Due").Null);
+            Assert.True(((PelteLinObject)rows[0]).getFieldByName("At").Null);
+        }
+
+        [Fact]
+        public void DeleteObjectKeepsCollectionAndTableAlike()
+        {
+            string cs = TestDb.Create("as6_j_rows_delete");
+            TestDb.Exec(cs, Table + "; insert into tblRow (Name, Amount) values ('a', 1), ('b', 1), ('c', 1), ('d', 1)");
+            SJDBProperty dbp = new SJDBProperty(cs, "tester");
+            PelteLinObjects rows = NewRows();
+            Assert.True(rows.readCollFromDB(dbp, "select * from tblRow order by idRow"));
+
+            Assert.True(rows.deleteObject(dbp, rows.findObjectByID("2")));   // a middle row
+            Assert.True(rows.deleteObject(dbp, rows.findObjectByID("4")));   // the last one
+
+            Assert.Equal("1|a|1|-|0|-|0;3|c|1|-|0|-|0", Dump(cs));
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("c", ((PelteLinObject)rows[1]).getFieldValString("Name", ""));
+        }
+
+        [Fact]
         public void PagingReadsPagesOfAQueryAndOfATable()
         {
             string cs = TestDb.Create("as6_rows_paging");

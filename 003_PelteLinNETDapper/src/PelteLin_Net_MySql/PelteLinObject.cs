@@ -562,7 +562,8 @@ namespace CaltaLia.NET
 				sPropValue[0]=sPropValueString.Substring(0,sPropValueString.IndexOf(":"));
 				sPropValue[1]=sPropValueString.Substring(sPropValueString.IndexOf(":")+1);
 				//skip if date is empty
-				if (getFieldByName(sPropValue[0]).DatatypeFromDef==SJDatatypes.DT_DATE && string.IsNullOrEmpty(sPropValue[1])) continue;
+				int iDatatype = getFieldByName(sPropValue[0]).DatatypeFromDef;
+				if ((iDatatype==SJDatatypes.DT_DATE || iDatatype==SJDatatypes.DT_DATETIME || iDatatype==SJDatatypes.DT_TIME) && string.IsNullOrEmpty(sPropValue[1])) continue;
 				getFieldByName(sPropValue[0]).AsString = sPropValue[1];
 			}
 		}

@@ -953,7 +953,7 @@ namespace CaltaLia.NET
                         else if (obj.State == PelteLinObject.U)
                         {
                             log.Debug("Remove deleted object from collection...");
-                            this.RemoveAt(obj.Index);
+                            this.Remove(obj);
                         }
                         break;
                     case PelteLinObject.D:
