@@ -87,9 +87,10 @@ namespace AS6.Tests
             Assert.Contains("<ProjectName>SampleProject</ProjectName>", worker.AdvActivateModule(Request(31, "SYSTEM-1", ""), Ip, true, "req", 0).licData);
             Assert.Equal("Standard edition", worker.AdvActivateModule(Request(51, "KEY-2", "1A2B3C4D"), Ip, true, "req", 0).licData);
 
-            // deactivation from the same machine frees its slot; a licence (type 3) that does not exist can't be deactivated
+            // deactivations from the same machine free the slots of the module (type 22) and of the licence type 4 registered (type 5)
             Assert.Equal(0, worker.AdvActivateModule(Request(22, "KEY-1", "1A2B3C4D;5E6F7A8B"), Ip, true, "req", 0).Returncode);
-            Assert.Equal(0L, Value("select Active+0 as n from tblWASActivationSlot where idxWASActivation = (select idWASActivation from tblWASActivation where Keytype = 2)"));
+            Assert.Equal(0, worker.AdvActivateModule(Request(5, "KEY-1", "1A2B3C4D;5E6F7A8B"), Ip, true, "req", 0).Returncode);
+            Assert.Equal(0L, Value("select count(*) as n from tblWASActivationSlot s join tblWASActivation a on s.idxWASActivation = a.idWASActivation where a.Entrykey = 'KEY-1' and s.Active <> 0"));
             Assert.Equal(3015, worker.AdvActivateModule(Request(5, "KEY-9", ""), Ip, true, "req", 0).Returncode);
 
             Assert.Equal(3007, worker.AdvActivateModule(Request(7, "KEY-1", ""), Ip, true, "req", 0).Returncode);
