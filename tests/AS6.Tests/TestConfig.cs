@@ -19,6 +19,20 @@ namespace AS6.Tests
             get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
 
+        /// <summary>the checkout's top folder (the one holding 001_ASLib) above the base directory</summary>
+        public static string RepoDir
+        {
+            get
+            {
+                string dir = BaseDir;
+                while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ASLib", "config")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+                }
+                return dir;
+            }
+        }
+
         public static void UseDatabase(string connectionString)
         {
             // Mono: the first use of System.Web's hosting environment (WebProject.getBaseDir) replaces the
@@ -38,12 +52,7 @@ namespace AS6.Tests
         /// <summary>copies 001_ASLib/config into the base directory and reads its language file</summary>
         public static void CopyShippedConfig()
         {
-            string dir = BaseDir;
-            while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ASLib", "config")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            foreach (string file in Directory.GetFiles(Path.Combine(dir, "001_ASLib", "config")))
+            foreach (string file in Directory.GetFiles(Path.Combine(RepoDir, "001_ASLib", "config")))
             {
                 File.Copy(file, Path.Combine(BaseDir, Path.GetFileName(file)), true);
             }

@@ -1,5 +1,6 @@
 using System;
 using PelteLin.NET;
+using CaltaLia.NET;
 using WAS2MySqlPll;
 using ProgressMadeEvent;
 
