@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Installs what is missing, starts MariaDB with the test database and user, builds everything and runs all tests.
+# Installs what is missing (the test of the web service also needs fastcgi-mono-server4 and nginx), starts MariaDB with the test database and user, builds everything and runs all tests.
 # Ends with the plain line "N passed, N failed".
 set -u
 cd "$(dirname "$0")"
@@ -9,6 +9,8 @@ command -v mono >/dev/null 2>&1 || need="$need mono-complete"
 command -v mariadb >/dev/null 2>&1 || need="$need mariadb-server mariadb-client"
 command -v xvfb-run >/dev/null 2>&1 || need="$need xvfb"
 command -v xauth >/dev/null 2>&1 || need="$need xauth"
+command -v fastcgi-mono-server4 >/dev/null 2>&1 || need="$need mono-fastcgi-server4"
+command -v nginx >/dev/null 2>&1 || need="$need nginx-light"
 if [ -n "$need" ]; then
     apt-get update >/dev/null
     DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $need >/dev/null || exit 1
