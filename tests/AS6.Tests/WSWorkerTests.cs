@@ -68,7 +68,9 @@ namespace AS6.Tests
 
             // the same machine through the older ActivateModule: a reactivation of the one try; another machine: key already used
             LPRequest again = new LPRequest { Projectname = "SampleProject", Modulename = "SAMPLE", EntryKey = "KEY-1", InstCodes = "1A2B3C4D;5E6F7A8B", Requesttype = 2, Ticket = ClientTicket() };
-            Assert.Equal(0, worker.ActivateModule(again, Ip, "req", 0).Returncode);
+            LPAdvResult reactivated = worker.ActivateModule(again, Ip, "req", 0);
+            Assert.Equal(0, reactivated.Returncode);
+            Assert.Equal(2, reactivated.NewWebActivationState);
             Assert.Equal(1L, Value("select IsReactivation+0 as n from tblWASRequest order by idWASRequest desc limit 1"));
             Assert.Equal(1L, Value("select Tries as n from tblWASActivation"));
             Assert.Equal(3010, Activate(worker, "KEY-1", "99999999;88888888").Returncode);

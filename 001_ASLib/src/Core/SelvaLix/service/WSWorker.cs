@@ -95,8 +95,6 @@ namespace SelvaLix.service
                     if (proj == null)
                         throw new Exception(LPUtils.outputID(reqID) + "Can not find project " + req.Projectname);
 
-                    result.NewWebActivationState = proj.NewWebActivationForModule;
-
                     DataWorker dataworker = new DataWorker(ASConfiguration.ConnectionString, reqID);
                     if (dataworker.protocolRequest(ip, req, systemtype))
                     {
@@ -109,6 +107,7 @@ namespace SelvaLix.service
                         lvsname = lvsname + SWUtil.getNthSubstrDelimitedBy(req.OEMName, "-+##.#", 2);
                         result = processActivationTypes(req.Projectname, req.Modulename, req.EntryKey, req.Requesttype, instcode, usedCopyProtection, req.Customername, lvsname, string.Empty, string.Empty, 0,
                         false, 0, proj, dataworker, 0, string.Empty, ref isAbused, proj.ExpiresAfterDay, proj.DefaultLicenceInfo, proj.DefaultMaxVersion, req.LPVersion, string.Empty, true);
+                        result.NewWebActivationState = proj.NewWebActivationForModule;
                     }
                     else
                     {
