@@ -9,7 +9,7 @@ namespace AS6.Tests
     [Collection("ASConfiguration")]
     public class KeyGenerationTests
     {
-        private static WebProject SampleProject(string database)
+        internal static WebProject SampleProject(string database)
         {
             string cs = TestDb.Create(database);
             Assert.True(DatabaseUpdater.CheckDatabase(cs));

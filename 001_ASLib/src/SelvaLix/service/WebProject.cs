@@ -2477,6 +2477,7 @@ namespace SelvaLix.service
                 LvsOverwriteServerChanges = asproject.LvsOverwriteServerChanges;
                 AcceptCallWithoutValidTicket = asproject.AcceptCallWithoutValidTicket;
                 ALGCallAllowedFrom = asproject.ALGCallAllowedFrom ?? string.Empty;
+                GeneratorPath = System.IO.Path.Combine(getBaseDir(), "alg");           // default path to ALG (the database holds no GeneratorPath)
                 ProjectPassword = asproject.ProjectPassword ?? string.Empty;
                 CustomerInfoMapping = asproject.CustomerInfoMapping;
                 NoOfErrsToActivateAbuse = asproject.NoOfErrsToActivateAbuse;
