@@ -63,6 +63,7 @@ WHERE UAL.idxUser = {0}", User.idUser));
                 AccessListBO alBO = new AccessListBO();
                 alBO.AccessList = item;
                 alBO.loadAccessListItems(alisvc);
+                AccessLists.Add(alBO);
 
             }
             return blnRet;
@@ -246,15 +247,15 @@ DELETE FROM tblUser WHERE idUser = {0}", User.idUser));
                                 //add link between user & access-list
                                 if (SWUtilMySql.execQuery(conn, tr,
     string.Format(@"
-if not exists 
+insert into tblUserAccessList (idxUser, idxAccessList) 
+select {1}, {0} from dual 
+where not exists 
 (
     select * 
     from tblUserAccessList 
     where idxAccessList = {0} 
     and idxUser = {1}
-)
-insert into tblUserAccessList (idxUser, idxAccessList) 
-values ({1}, {0});", alBO.AccessList.idAccessList, User.idUser)) < 0)
+);", alBO.AccessList.idAccessList, User.idUser)) < 0)
                                     throw new Exception(string.Format("Error assigning AccessList {0} to user {1}", alBO.AccessList.idAccessList, User.idUser));
                             }
                             else
