@@ -49,6 +49,16 @@ namespace AS6.Tests
             }
             LanguageCollection.ReadLanguageFile(Path.Combine(BaseDir, "language.xml"));
         }
+
+        /// <summary>creates the database with the AS6 schema, makes it AS3 and copies the shipped configuration</summary>
+        public static string NewDatabase(string database)
+        {
+            string cs = TestDb.Create(database);
+            Assert.True(DatabaseUpdater.CheckDatabase(cs));
+            UseDatabase(cs);
+            CopyShippedConfig();
+            return cs;
+        }
     }
 
     [CollectionDefinition("ASConfiguration")]

@@ -877,6 +877,18 @@ namespace SelvaLix.Domain.BObjects
                         cmd.CommandText = string.Format("delete from tblCustomerInfoWASActivation where idxWASActivation = {0}", idWASActivation);
                         cmd.ExecuteNonQuery();
 
+                        cmd.CommandText = string.Format("delete from tblWASRequestActivationLink where idxWASActivation = {0}", idWASActivation);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblWASActivationSlot where idxWASActivation = {0}", idWASActivation);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblMData where idxMDataHead in (select idMDataHead from tblMDataHead where idxWASActivation = {0})", idWASActivation);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblMDataHead where idxWASActivation = {0}", idWASActivation);
+                        cmd.ExecuteNonQuery();
+
                         cmd.CommandText = string.Format(
 @"
 DELETE FROM tblLicValue 
@@ -1017,7 +1029,7 @@ where idxWASRequest in
                         List<int> idxRequests = new List<int>();
                         using (MySqlConnection mycon3 = new MySqlConnection(connString))
                         {
-                            using (MySqlCommand cmd3 = new MySqlCommand(string.Format("SELECT * FROM tblHistory WHERE idxWasActivation = {0}", idWASActivation), mycon3))
+                            using (MySqlCommand cmd3 = new MySqlCommand(string.Format("SELECT idxWASRequest FROM tblHistory WHERE idxWasActivation = {0} UNION SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = {0}", idWASActivation), mycon3))
                             {
                                 mycon3.Open();
                                 using (MySqlDataReader sdr3 = cmd3.ExecuteReader())
@@ -1035,6 +1047,9 @@ where idxWASRequest in
 
                         foreach (int idx in idxRequests)
                         {
+                            cmd.CommandText = string.Format("delete from tblToAcknowledge where idxWASRequest = {0}; delete from tblAnswer where idxWASRequest = {0}; delete from tblInstcode where idxWASRequest = {0}", idx);
+                            cmd.ExecuteNonQuery();
+
                             cmd.CommandText = string.Format("delete from tblWASRequest where idWASRequest = {0}", idx);
                             cmd.ExecuteNonQuery();
                         }
@@ -1079,6 +1094,18 @@ where idxWASRequest in
                     {
                         cmd.Connection = mycon;
                         cmd.Transaction = transaction;
+
+                        cmd.CommandText = string.Format("delete from tblLicValue where idxLicValuePart in (select P.idLicValuePart from tblLicValuePart P inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = {0})", idLicValueSet);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblLicValuePart where idxLicValueGroup in (select idLicValueGroup from tblLicValueGroup where idxLicValueSet = {0})", idLicValueSet);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblLicValueGroup where idxLicValueSet = {0}", idLicValueSet);
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = string.Format("delete from tblLVSActivationSlot where idxLicValueSet = {0}", idLicValueSet);
+                        cmd.ExecuteNonQuery();
 
                         cmd.CommandText = string.Format("delete from tblLicVal where idxLicValueSet = {0}", idLicValueSet);
                         cmd.ExecuteNonQuery();
