@@ -33,7 +33,7 @@ namespace SelvaLix.service
             try
             {
                 XmlDocument xdDoc = new XmlDocument();
-                xdDoc.Load(SWUtil.getAppConfig("SecuritySettingsFile", @"pagecontent\SecuritySettings.xml", true));
+                xdDoc.Load(SWUtil.getAppConfig("SecuritySettingsFile", System.IO.Path.Combine("pagecontent", "SecuritySettings.xml"), true));
 
                 XmlNode itemNode;
                 XmlNode databaseNode = xdDoc.SelectSingleNode(@"SecuritySettings").SelectSingleNode(@"WebsiteActivation");
@@ -65,7 +65,7 @@ namespace SelvaLix.service
             try
             {
                 XmlDocument xdDoc = new XmlDocument();
-                String sFilename = SWUtil.getAppConfig("SecuritySettingsFile", @"pagecontent\SecuritySettings.xml", true);
+                String sFilename = SWUtil.getAppConfig("SecuritySettingsFile", System.IO.Path.Combine("pagecontent", "SecuritySettings.xml"), true);
                 xdDoc.Load(sFilename);
 
                 XmlNode databaseNode = xdDoc.SelectSingleNode(@"SecuritySettings/WebsiteActivation/RestrictedIPAddresses");
