@@ -23,16 +23,6 @@ namespace AS6.Tests
             ASConfiguration.RefreshProjects();
         }
 
-        private static string ShippedFile(string name)
-        {
-            string dir = TestConfig.BaseDir;
-            while (!Directory.Exists(Path.Combine(dir, "001_ASLib", "config")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            return Path.Combine(dir, "001_ASLib", "config", name);
-        }
-
         [Fact]
         public void TheSecuritySettingsAreWrittenAndReadBack()
         {
@@ -43,7 +33,7 @@ namespace AS6.Tests
             Assert.False(new SecuritySettingsXML().ReadConfiguration());
             Assert.False(new SecuritySettingsXML().WriteConfiguration());
 
-            File.Copy(ShippedFile(Path.Combine("pagecontent", "SecuritySettings.xml")), file);
+            File.Copy(Path.Combine(TestConfig.ShippedConfigDir, "pagecontent", "SecuritySettings.xml"), file);
             SecuritySettingsXML settings = new SecuritySettingsXML();
             Assert.True(settings.ReadConfiguration());
             Assert.Equal("", settings.WebsiteActivation.RestrictedIPAddresses);

@@ -35,15 +35,24 @@ namespace AS6.Tests
             }
         }
 
+        /// <summary>the folder 001_ASLib/config of the checkout</summary>
+        public static string ShippedConfigDir
+        {
+            get
+            {
+                string dir = BaseDir;
+                while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ASLib", "config")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+                }
+                return Path.Combine(dir, "001_ASLib", "config");
+            }
+        }
+
         /// <summary>copies 001_ASLib/config into the base directory and reads its language file</summary>
         public static void CopyShippedConfig()
         {
-            string dir = BaseDir;
-            while (dir != null && !Directory.Exists(Path.Combine(dir, "001_ASLib", "config")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            foreach (string file in Directory.GetFiles(Path.Combine(dir, "001_ASLib", "config")))
+            foreach (string file in Directory.GetFiles(ShippedConfigDir))
             {
                 File.Copy(file, Path.Combine(BaseDir, Path.GetFileName(file)), true);
             }
