@@ -49,14 +49,30 @@ namespace AS6.Tests
             }
         }
 
+        /// <summary>the folder 001_ASLib/config of the checkout</summary>
+        public static string ShippedConfigDir
+        {
+            get { return Path.Combine(RepoDir, "001_ASLib", "config"); }
+        }
+
         /// <summary>copies 001_ASLib/config into the base directory and reads its language file</summary>
         public static void CopyShippedConfig()
         {
-            foreach (string file in Directory.GetFiles(Path.Combine(RepoDir, "001_ASLib", "config")))
+            foreach (string file in Directory.GetFiles(ShippedConfigDir))
             {
                 File.Copy(file, Path.Combine(BaseDir, Path.GetFileName(file)), true);
             }
             LanguageCollection.ReadLanguageFile(Path.Combine(BaseDir, "language.xml"));
+        }
+
+        /// <summary>creates the database with the AS6 schema, makes it AS3 and copies the shipped configuration</summary>
+        public static string NewDatabase(string database)
+        {
+            string cs = TestDb.Create(database);
+            Assert.True(DatabaseUpdater.CheckDatabase(cs));
+            UseDatabase(cs);
+            CopyShippedConfig();
+            return cs;
         }
     }
 
