@@ -8,7 +8,7 @@ set -eu
 dir=$(mkdir -p "$1" && cd "$1" && pwd); port=$2; fcgiport=$3
 lib=$(cd "$(dirname "$0")/.." && pwd)
 mkdir -p "$dir/site/bin" "$dir/nginx"
-cp "$lib"/site/LicProtectorWS.asmx "$lib"/site/Web.config "$lib"/site/log.config "$lib"/config/* "$dir/site/"
+cp -r "$lib"/site/LicProtectorWS.asmx "$lib"/site/Web.config "$lib"/site/log.config "$lib"/config/* "$dir/site/"
 cp "$lib"/bin/Release/net48/*.dll "$dir/site/bin/"
 if [ $# -ge 4 ]; then sed -i "s|connectionString=\"[^\"]*\"|connectionString=\"$4\"|" "$dir/site/Web.config"; fi
 cat > "$dir/nginx.conf" <<EOF
