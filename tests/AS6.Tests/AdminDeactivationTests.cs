@@ -24,10 +24,7 @@ namespace AS6.Tests
         // a worker on a new database with the shipped example project, and the key activated (request type 2 module, 4 licence) by a client
         private static WSWorker WorkerWithActivatedKey(string database, int requesttype)
         {
-            cs = TestDb.Create(database);
-            Assert.True(DatabaseUpdater.CheckDatabase(cs));
-            TestConfig.UseDatabase(cs);
-            TestConfig.CopyShippedConfig();
+            cs = TestConfig.NewDatabase(database);
             WSWorker worker = new WSWorker();
             LPAdvRequest client = new LPAdvRequest
             {

@@ -21,10 +21,7 @@ namespace AS6.Tests
 
         private static void NewDatabase(string database)
         {
-            cs = TestDb.Create(database);
-            Assert.True(DatabaseUpdater.CheckDatabase(cs));
-            TestConfig.UseDatabase(cs);
-            TestConfig.CopyShippedConfig();
+            cs = TestConfig.NewDatabase(database);
             ASConfiguration.RefreshProjects();
         }
 

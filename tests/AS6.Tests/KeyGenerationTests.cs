@@ -11,10 +11,7 @@ namespace AS6.Tests
     {
         internal static WebProject SampleProject(string database)
         {
-            string cs = TestDb.Create(database);
-            Assert.True(DatabaseUpdater.CheckDatabase(cs));
-            TestConfig.UseDatabase(cs);
-            TestConfig.CopyShippedConfig();
+            TestConfig.NewDatabase(database);
             ASConfiguration.RefreshProjects();
             return ASConfiguration.AllProjects.findProject("SampleProject");
         }

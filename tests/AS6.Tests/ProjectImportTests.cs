@@ -11,15 +11,6 @@ namespace AS6.Tests
     [Collection("ASConfiguration")]
     public class ProjectImportTests
     {
-        private static string NewDatabase(string name)
-        {
-            string cs = TestDb.Create(name);
-            Assert.True(DatabaseUpdater.CheckDatabase(cs));
-            TestConfig.UseDatabase(cs);
-            TestConfig.CopyShippedConfig();
-            return cs;
-        }
-
         private static string Text(string cs, string sql)
         {
             return SWUtilMySql.getStringByQuery(cs, sql, "t", "-");
@@ -28,7 +19,7 @@ namespace AS6.Tests
         [Fact]
         public void RefreshProjectsImportsTheShippedProject()
         {
-            string cs = NewDatabase("as6_import");
+            string cs = TestConfig.NewDatabase("as6_import");
             ASConfiguration.RefreshProjects();
 
             WebProject project = ASConfiguration.Projects.findProject("SampleProject");
@@ -44,7 +35,7 @@ namespace AS6.Tests
         [Fact]
         public void AChangedProjectXmlIsImportedAgain()
         {
-            string cs = NewDatabase("as6_import_changed");
+            string cs = TestConfig.NewDatabase("as6_import_changed");
             ASConfiguration.RefreshProjects();
 
             string xml = Path.Combine(TestConfig.BaseDir, "SampleProject.xml");
@@ -59,7 +50,7 @@ namespace AS6.Tests
         [Fact]
         public void AProjectInPconfigWithoutWorkflowIsStoredInactiveWithAMessage()
         {
-            string cs = NewDatabase("as6_import_noworkflow");
+            string cs = TestConfig.NewDatabase("as6_import_noworkflow");
             string pconfig = Path.Combine(TestConfig.BaseDir, "pconfig");
             Directory.CreateDirectory(pconfig);
             File.WriteAllText(Path.Combine(pconfig, "noworkflow.config"),

@@ -18,10 +18,7 @@ namespace AS6.Tests
 
         private static WSWorker NewWorker(string database)
         {
-            cs = TestDb.Create(database);
-            Assert.True(DatabaseUpdater.CheckDatabase(cs));
-            TestConfig.UseDatabase(cs);
-            TestConfig.CopyShippedConfig();
+            cs = TestConfig.NewDatabase(database);
             return new WSWorker();
         }
 
