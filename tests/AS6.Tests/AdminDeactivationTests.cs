@@ -26,13 +26,7 @@ namespace AS6.Tests
         {
             cs = TestConfig.NewDatabase(database);
             WSWorker worker = new WSWorker();
-            LPAdvRequest client = new LPAdvRequest
-            {
-                Projectname = "SampleProject", Modulename = "SAMPLE", EntryKey = "KEY-1", InstCodes = "1A2B3C4D;5E6F7A8B", Requesttype = requesttype,
-                Hostname = "PC1", Customername = "Customer", LPVersion = "Test:1.0",
-                Ticket = SWUtil.getTicket(WSWorker.sTicketKey1 + WSWorker.sCallTicketKey2 + WSWorker.sTicketKey3)
-            };
-            Assert.Equal(0, worker.AdvActivateModule(client, "127.0.0.1", true, "req", 0).Returncode);
+            Assert.Equal(0, worker.AdvActivateModule(WSWorkerTests.Request(requesttype, "KEY-1", "1A2B3C4D;5E6F7A8B"), "127.0.0.1", true, "req", 0).Returncode);
             return worker;
         }
 

@@ -30,9 +30,7 @@ namespace AS6.Tests
         // an activation of the example project through the web service worker, as a client makes it
         private static int Activate(WSWorker worker, string key)
         {
-            LPAdvRequest request = new LPAdvRequest { Projectname = "SampleProject", Modulename = "SAMPLE", EntryKey = key, InstCodes = "1A2B3C4D;5E6F7A8B", Requesttype = 2,
-                Hostname = "PC1", LPVersion = "Test:1.0", Ticket = SWUtil.getTicket(WSWorker.sTicketKey1 + WSWorker.sCallTicketKey2 + WSWorker.sTicketKey3) };
-            Assert.Equal(0, worker.AdvActivateModule(request, "127.0.0.1", true, "req", 0).Returncode);
+            Assert.Equal(0, worker.AdvActivateModule(WSWorkerTests.Request(2, key, "1A2B3C4D;5E6F7A8B"), "127.0.0.1", true, "req", 0).Returncode);
             return (int)Count("select idWASActivation as n from tblWASActivation where Entrykey = '" + key + "'");
         }
 

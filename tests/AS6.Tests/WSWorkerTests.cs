@@ -27,12 +27,13 @@ namespace AS6.Tests
             return SWUtilMySql.getLongByQuery(cs, sql, "n", -1);
         }
 
-        private static string ClientTicket()
+        // the ticket and the request of a client of the example project, as a protected client sends them
+        internal static string ClientTicket()
         {
             return SWUtil.getTicket(WSWorker.sTicketKey1 + WSWorker.sCallTicketKey2 + WSWorker.sTicketKey3);
         }
 
-        private static LPAdvRequest Request(int requesttype, string key, string instcodes)
+        internal static LPAdvRequest Request(int requesttype, string key, string instcodes)
         {
             return new LPAdvRequest
             {
