@@ -78,6 +78,7 @@ namespace AS6.Tests
         public void ARejectableOneIsDueUntilRejectedAndAUserCanGetItAlways()
         {
             cs = TestConfig.NewDatabase("as6_ib_notify_types");
+            TestConfig.UseDatabase(TestDb.Create("as6_ib_notify_as3"));    // AS3 names another database than the one given
             string file = File(
                 Notification("rejectable", "<ShowType>rejectable</ShowType><Users/>"),
                 Notification("always", "<ShowType>once</ShowType><Users><User username='anna' showType='always'/></Users>"));

@@ -68,7 +68,7 @@ namespace AS6.Tests
         {
             Projects("as6_ib_files");
             string logo = Path.Combine(TestConfig.BaseDir, "as6_ib_logo.png");
-            byte[] image = new byte[250];
+            byte[] image = new byte[300];    // a multiple of the 100 bytes read at a time
             new Random(1).NextBytes(image);
             File.WriteAllBytes(logo, image);
 

@@ -104,6 +104,20 @@ namespace AS6.Tests
         }
 
         [Fact]
+        public void AfterADeactivationAnotherSystemTakesTheFreedSlotAndIsReactivatedThere()
+        {
+            WSWorker worker = NewWorker("as6_ws_move");
+            Assert.Equal(0, Activate(worker, "KEY-1", "1A2B3C4D;5E6F7A8B").Returncode);
+            Assert.Equal(0, worker.AdvActivateModule(Request(22, "KEY-1", "1A2B3C4D;5E6F7A8B"), Ip, true, "req", 0).Returncode);
+
+            // the activation's MaxTries is NULL: the project's limit counts
+            Assert.Equal(0, Activate(worker, "KEY-1", "99999999;88888888").Returncode);
+            Assert.Equal(1L, Value("select count(*) as n from tblWASActivationSlot where Active <> 0"));
+            Assert.Equal(0, Activate(worker, "KEY-1", "99999999;88888888").Returncode);
+            Assert.Equal(1L, Value("select IsReactivation+0 as n from tblWASRequest order by idWASRequest desc limit 1"));
+        }
+
+        [Fact]
         public void ALockedKeyIsRefusedAndAnAbusedOneGetsNoRealTicket()
         {
             WSWorker worker = NewWorker("as6_ws_locked");

@@ -175,7 +175,8 @@ namespace SelvaLix.Domain.Services
                                    startIndex = 0;
                                    // Write in pieces of 100 bytes.
                                    retval = myReader.GetBytes(0, startIndex, outbyte, 0, chunkSize);
-                                   while (retval == chunkSize)
+                                   long fieldLength = myReader.GetBytes(0, 0, null, 0, 0);
+                                   while (retval == chunkSize && startIndex + chunkSize < fieldLength)
                                    {
                                        output.Write(outbyte);
                                        output.Flush();
@@ -684,7 +685,8 @@ namespace SelvaLix.Domain.Services
                                     startIndex = 0;
                                     // Write in pieces of 100 bytes.
                                     retval = myReader.GetBytes(0, startIndex, outbyte, 0, chunkSize);
-                                    while (retval == chunkSize)
+                                    long fieldLength = myReader.GetBytes(0, 0, null, 0, 0);
+                                    while (retval == chunkSize && startIndex + chunkSize < fieldLength)
                                     {
                                         output.Write(outbyte);
                                         output.Flush();
@@ -931,7 +933,8 @@ namespace SelvaLix.Domain.Services
                                     startIndex = 0;
                                     // Write in pieces of 100 bytes.
                                     retval = myReader.GetBytes(0, startIndex, outbyte, 0, chunkSize);
-                                    while (retval == chunkSize)
+                                    long fieldLength = myReader.GetBytes(0, 0, null, 0, 0);
+                                    while (retval == chunkSize && startIndex + chunkSize < fieldLength)
                                     {
                                         output.Write(outbyte);
                                         output.Flush();

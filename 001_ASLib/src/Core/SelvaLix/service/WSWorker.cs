@@ -1032,7 +1032,7 @@ and w.SentKey = {0}", SWUtilMySql.asSQLString(entrykey), SWUtilMySql.asSQLString
                                                                 proj.CheckInstCodeTypes, proj.MinIdenticalInstcodes,
                                                                 proj.IgnoreLocalInstCodes, proj.SimpleDeactivateMatching,
                                                                 proj.UseHostnameMatching,
-                                                                dw.act.Tries ?? 0, dw.act.MaxTries != 0 ? dw.act.MaxTries ?? 0 : maxTries, false, proj.AllowReactivation);
+                                                                dw.act.Tries ?? 0, (dw.act.MaxTries ?? 0) != 0 ? dw.act.MaxTries ?? 0 : maxTries, false, proj.AllowReactivation);
                                     if (proj.AllowReactivation)
                                     {
                                         if (isReactivation)
@@ -1075,7 +1075,7 @@ and w.SentKey = {0}", SWUtilMySql.asSQLString(entrykey), SWUtilMySql.asSQLString
                                                                 proj.CheckInstCodeTypes, proj.MinIdenticalInstcodes,
                                                                 proj.IgnoreLocalInstCodes, proj.SimpleDeactivateMatching,
                                                                 proj.UseHostnameMatching,
-                                                                dw.act.Tries ?? 0, dw.act.MaxTries != 0 ? dw.act.MaxTries ?? 0 : maxTries, intRetCheckKeyOK == ConstValues.KEYSTATUS_KEY_FOOLED,
+                                                                dw.act.Tries ?? 0, (dw.act.MaxTries ?? 0) != 0 ? dw.act.MaxTries ?? 0 : maxTries, intRetCheckKeyOK == ConstValues.KEYSTATUS_KEY_FOOLED,
                                                                 proj.AllowReactivation))
                                     {
                                         dw.itIsAReactivation = true;

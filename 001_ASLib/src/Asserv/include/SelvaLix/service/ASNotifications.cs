@@ -97,7 +97,7 @@ namespace SelvaLix.service
 				string sql = @"select * from tblUserNotification where idxUser = " + user.idUser.ToString() +
 					@" and NotificationId = '" + MySqlHelper.EscapeString(id ?? string.Empty) + "'";
 
-				ASUserNotificationAggregate userNotificationAgg = ASUserNotificationService.getByQuery(ASConfiguration.ConnectionString, sql);
+				ASUserNotificationAggregate userNotificationAgg = ASUserNotificationService.getByQuery(connectionString, sql);
 				if (userNotificationAgg != null) {
 					ASUserNotification userNotify;
 
@@ -113,7 +113,7 @@ namespace SelvaLix.service
 						userNotify.ChangeVal = 0;
 					}
 
-					if (ASUserNotificationService.save(ASConfiguration.ConnectionString, userNotify)) {
+					if (ASUserNotificationService.save(connectionString, userNotify)) {
 						this.Remove(id); //no notification needed any more
 					} else {
 						throw new Exception("Unable to store user notification in db!");
