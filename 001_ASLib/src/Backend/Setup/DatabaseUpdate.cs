@@ -118,7 +118,7 @@ INSERT INTO tblUser
 				   ,1
 				   ,1
 				   ,1
-				   ,0
+				   ,1
 				   ,'english'
 				   ,NULL
 				   ,50
