@@ -30,7 +30,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    base.LoadAll(null);
+                    _myAggregates = new ASActivationAggregate(base.LoadAll(null));
                 }
 
                 return _myAggregates;
