@@ -33,7 +33,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    base.LoadAll(null);
+                    _myAggregates = new ASCustomerInfoAggregate(base.LoadAll(null));
                 }
 
                 return _myAggregates;
@@ -160,6 +160,8 @@ order by NumberOfLinks desc", inClause);
                                             retValue = curName;
                                         }
                                     }
+                                    if (retValue == null)
+                                        retValue = aggregate[0];
                                 }
                                 catch (Exception)
                                 {
