@@ -28,7 +28,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    base.LoadAll(null);
+                    _myAggregates = new AccessListItemAggregate(base.LoadAll(null));
                 }
 
                 return _myAggregates;
