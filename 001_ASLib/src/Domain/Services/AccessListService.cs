@@ -28,7 +28,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    base.LoadAll(null);
+                    _myAggregates = new AccessListAggregate(base.LoadAll(null));
                 }
 
                 return _myAggregates;
