@@ -39,15 +39,16 @@ namespace SelvaLix.Impl
                 XmlNodeList languages = doc.GetElementsByTagName("language");
                 XmlNodeList references = doc.GetElementsByTagName("reference");
 
-                LanguageCollection.Languages.Clear();
+                Languages loaded = new Languages();
 
                 if (languages.Count > 0)
                 {
                     for (int i = 0; i < languages.Count; i++)
                     {
-                        LanguageCollection.Languages.Add(new Language(languages.Item(i), references));
+                        loaded.Add(new Language(languages.Item(i), references));
                     }
                 }
+                LanguageCollection.languages = loaded;
             }
         }
 
@@ -357,7 +358,7 @@ namespace SelvaLix.Impl
             get { return iID; }
             set { iID = value; }
         }
-        private string sValue;
+        private string sValue = "";
         public string Value
         {
             get { return sValue; }
@@ -375,7 +376,7 @@ namespace SelvaLix.Impl
             {
                 iID = Convert.ToInt32(node.SelectSingleNode("id").InnerText, 10);
             }
-            if (node.SelectSingleNode(tagname).InnerText != null)
+            if (node.SelectSingleNode(tagname) != null && node.SelectSingleNode(tagname).InnerText != null)
             {
                 sValue = node.SelectSingleNode(tagname).InnerText;
             }
