@@ -37,15 +37,19 @@ namespace SelvaLix.service
         //Hosting
         private static WebProjects _activeProjects = new WebProjects();
         private static WebProjects _allProjects = new WebProjects();
+        private static readonly object _projectsLock = new object();
         public static WebProjects Projects
         {
             get
             {
-                if (_activeProjects.Count == 0)
+                lock (_projectsLock)
                 {
-                    ProjectInfoMessages.Clear();                    
-                    ImportProjectsIntoDB();
-                    ReadProjectsFromDB();
+                    if (_activeProjects.Count == 0)
+                    {
+                        ProjectInfoMessages.Clear();                    
+                        ImportProjectsIntoDB();
+                        ReadProjectsFromDB();
+                    }
                 }
 
                 return _activeProjects;
@@ -56,11 +60,14 @@ namespace SelvaLix.service
         {
             get
             {
-                if (_allProjects.Count == 0)
+                lock (_projectsLock)
                 {
-                    ProjectInfoMessages.Clear();
-                    ImportProjectsIntoDB();
-                    ReadProjectsFromDB();
+                    if (_allProjects.Count == 0)
+                    {
+                        ProjectInfoMessages.Clear();
+                        ImportProjectsIntoDB();
+                        ReadProjectsFromDB();
+                    }
                 }
 
                 return _allProjects;
@@ -688,8 +695,8 @@ namespace SelvaLix.service
         {
             try
             {
-                _activeProjects.Clear();
-                _allProjects.Clear();
+                WebProjects activeProjects = new WebProjects();
+                WebProjects allProjects = new WebProjects();
 
                 using (MySqlConnection mycon = new MySqlConnection(ConnectionString))
                 {
@@ -705,10 +712,10 @@ namespace SelvaLix.service
                         {
                             if (wp.Active)
                             {
-                                _activeProjects.Add(wp);
+                                activeProjects.Add(wp);
                             }
 
-                            _allProjects.Add(wp);
+                            allProjects.Add(wp);
                         }
                         else
                         {
@@ -718,6 +725,8 @@ namespace SelvaLix.service
                     }
                 }
 
+                _activeProjects = activeProjects;
+                _allProjects = allProjects;
                 _activeProjects.logAll("All {0} read projects to be used:");
             }
             catch (Exception exp)
