@@ -695,7 +695,7 @@ AS
             Max(CIR.CompanyName)                      AS CompanyNameReseller,
             Max(CIR.eMail)                            AS eMailReseller,
             Max(CIR.idCustomerInfo)                   AS idCustomerInfoReseller,
-            Max(CI.LastName)                          AS LastNameReseller
+            Max(CIR.LastName)                         AS LastNameReseller
     FROM   tblWASActivation A
             LEFT JOIN tblHistory H
                 ON A.idWASActivation = H.idxWASActivation
@@ -785,7 +785,7 @@ AS
             Max(CIR.CompanyName)         AS CompanyNameReseller,
             Max(CIR.eMail)               AS eMailReseller,
             Max(CIR.idCustomerInfo)      AS idCustomerInfoReseller,
-            Max(CI.LastName)             AS LastNameReseller
+            Max(CIR.LastName)            AS LastNameReseller
     FROM   tblWASRequest R
             LEFT JOIN tblHistory H
                 ON R.idWASRequest = H.idxWASRequest
@@ -892,7 +892,7 @@ AS
             Max(CIR.CompanyName)         AS CompanyNameReseller,
             Max(CIR.eMail)               AS eMailReseller,
             Max(CIR.idCustomerInfo)      AS idCustomerInfoReseller,
-            Max(CI.LastName)             AS LastNameReseller
+            Max(CIR.LastName)            AS LastNameReseller
     FROM   tblWASRequest R
             LEFT JOIN tblHistory H
                 ON R.idWASRequest = H.idxWASRequest
@@ -1677,7 +1677,7 @@ INSERT INTO tblUser
 				   ,1
 				   ,1
 				   ,1
-				   ,0
+				   ,1
 				   ,'english'
 				   ,NULL
 				   ,50
@@ -2645,7 +2645,7 @@ ALTER TABLE tblWASRequestActivationLink ADD CONSTRAINT tblWASActivationSlot_tblW
             Max(CIR.CompanyName)                      AS CompanyNameReseller,
             Max(CIR.eMail)                            AS eMailReseller,
             Max(CIR.idCustomerInfo)                   AS idCustomerInfoReseller,
-            Max(CI.LastName)                          AS LastNameReseller
+            Max(CIR.LastName)                         AS LastNameReseller
     FROM   tblWASActivation A
             LEFT JOIN tblWASRequestActivationLink L
                 ON A.idWASActivation = L.idxWASActivation
@@ -2734,7 +2734,7 @@ AS
 			CIR.CompanyName    AS CompanyNameReseller,
 			CIR.eMail          AS eMailReseller,
 			CIR.idCustomerInfo AS idCustomerInfoReseller,
-			CI.LastName        AS LastNameReseller
+			CIR.LastName       AS LastNameReseller
     FROM tblWASRequest R
     JOIN tblWASRequestActivationLink L           ON R.idWASRequest = L.idxWASRequest
     JOIN tblWASActivation A                      ON L.idxWASActivation = A.idWASActivation
@@ -2797,7 +2797,7 @@ AS
             Max(CIR.CompanyName)         AS CompanyNameReseller,
             Max(CIR.eMail)               AS eMailReseller,
             Max(CIR.idCustomerInfo)      AS idCustomerInfoReseller,
-            Max(CI.LastName)             AS LastNameReseller
+            Max(CIR.LastName)            AS LastNameReseller
     FROM   tblWASRequest R
             LEFT JOIN tblWASRequestActivationLink L
                 ON R.idWASRequest = L.idxWASRequest
