@@ -2107,7 +2107,7 @@ namespace SelvaLix.service
         {
             int days = (int)ALConstants.eModuleCheckDays.USE_DEFAULTVALUE;
 
-            LPModule myMod = projectXMLs.MainProject[module];
+            LPModule myMod = projectXMLs.MainProject != null ? projectXMLs.MainProject[module] : null;
             if (myMod != null)
             {
                 days = myMod.CheckModuleDays;
