@@ -28,7 +28,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASHistoryTmpAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -83,7 +83,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASInstCodeAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -266,7 +266,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASLPMAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -367,7 +367,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASProjectAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -422,7 +422,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASProjectUserAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -477,7 +477,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASRequestActivationLinkAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -532,7 +532,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASRequestAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -633,7 +633,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASShopArticleAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -832,7 +832,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASShopAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -887,7 +887,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASUserNotificationAggregate(LoadAll());
                 }
 
                 return _myAggregates;
@@ -988,7 +988,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new ASUserAggregate(LoadAll());
                 }
 
                 return _myAggregates;
