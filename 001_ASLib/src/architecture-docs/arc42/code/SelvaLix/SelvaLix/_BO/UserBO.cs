@@ -210,6 +210,7 @@ DELETE FROM tblUser WHERE idUser = {0}", User.idUser));
                 catch (Exception ex)
                 {
                     log.Error(string.Format("Error storing Projects for User."), ex);
+                    retVal = false;
 
                 }
             }
