@@ -42,6 +42,11 @@ INSERT INTO tblHistory (idxWASRequest, idxWASActivation, Try, Result, Active) VA
             Assert.Equal(3022L, Value(cs, "select Result as n from tblWASRequest where idWASRequest = 15"));   // local error
             Assert.Equal(1L, Value(cs, "select InternalTag as n from tblWASActivation where idWASActivation = 1"));
             Assert.Equal(1L, Value(cs, "select count(*) as n from tblVersion where VersionNo = 123"));
+
+            AddActivationWithHistory(cs, 2);
+            TestDb.Exec(cs, "UPDATE tblWASActivation SET InternalTag = -11 WHERE idWASActivation = 2; DELETE FROM tblVersion WHERE VersionNo = 123");   // left locked by an interrupted run
+            Assert.Equal(1, new SlotUpdater(cs).processSlotUpdate(true));
+            Assert.Equal(1L, Value(cs, "select count(*) as n from tblWASActivationSlot where idxWASActivation = 2"));
         }
 
         [Fact]

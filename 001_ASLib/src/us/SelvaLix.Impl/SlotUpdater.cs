@@ -187,7 +187,7 @@ VALUES ({0}, '{1}', '{2}', NOW());",
 UPDATE tblWASActivation
 SET InternalTag = -11
 WHERE idWASActivation = {0}
-{1}", act.idWASActivation, ignoreActState ? "" : "AND ((ifnull(InternalTag, 0) = 0) or (ifnull(InternalTag, 0) > 1))")) == 1)
+{1}", act.idWASActivation, ignoreActState ? "" : "AND ((ifnull(InternalTag, 0) = 0) or (ifnull(InternalTag, 0) = -11) or (ifnull(InternalTag, 0) > 1))")) == 1)
                     {
                         try
                         {
