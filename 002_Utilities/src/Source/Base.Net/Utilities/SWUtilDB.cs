@@ -61,18 +61,20 @@ namespace PelteLin.NET
             string retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        int ord = reader.GetOrdinal(field);
-                        if(reader.IsDBNull(ord)) { retValue = ""; }
-                        else { retValue = reader.GetString(reader.GetOrdinal(field)); }
+                        if(reader.Read())
+                        {
+                            int ord = reader.GetOrdinal(field);
+                            if(reader.IsDBNull(ord)) { retValue = ""; }
+                            else { retValue = reader.GetString(reader.GetOrdinal(field)); }
+                        }
                     }
+                    else { retValue = defValue; }
+                    reader.Close();
                 }
-                else { retValue = defValue; }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -157,19 +159,21 @@ namespace PelteLin.NET
             int retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        retValue = getIntFromReader(reader, field, defValue);
+                        if(reader.Read())
+                        {
+                            retValue = getIntFromReader(reader, field, defValue);
+                        }
+                        else
+                        {
+                            retValue = defValue;
+                        }
                     }
-                    else
-                    {
-                        retValue = defValue;
-                    }
+                    reader.Close();
                 }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -254,16 +258,18 @@ namespace PelteLin.NET
             long retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        retValue = getLongFromReader(reader, field, defValue);
+                        if(reader.Read())
+                        {
+                            retValue = getLongFromReader(reader, field, defValue);
+                        }
+                        else { retValue = defValue; }
                     }
-                    else { retValue = defValue; }
+                    reader.Close();
                 }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -348,16 +354,18 @@ namespace PelteLin.NET
             DateTime retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        retValue = getDateTimeFromReader(reader, field, defValue);
+                        if(reader.Read())
+                        {
+                            retValue = getDateTimeFromReader(reader, field, defValue);
+                        }
+                        else { retValue = defValue; }
                     }
-                    else { retValue = defValue; }
+                    reader.Close();
                 }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -440,16 +448,18 @@ namespace PelteLin.NET
             double retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        retValue = getFloatFromReader(reader, field, defValue);
+                        if(reader.Read())
+                        {
+                            retValue = getFloatFromReader(reader, field, defValue);
+                        }
+                        else { retValue = defValue; }
                     }
-                    else { retValue = defValue; }
+                    reader.Close();
                 }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -532,16 +542,18 @@ namespace PelteLin.NET
             decimal retValue = defValue;
             try
             {
-                SqlDataReader reader = cmd.ExecuteReader();
-                if(reader.HasRows)
+                using(SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    if(reader.Read())
+                    if(reader.HasRows)
                     {
-                        retValue = getDecimalFromReader(reader, field, defValue);
+                        if(reader.Read())
+                        {
+                            retValue = getDecimalFromReader(reader, field, defValue);
+                        }
+                        else { retValue = defValue; }
                     }
-                    else { retValue = defValue; }
+                    reader.Close();
                 }
-                reader.Close();
             }
             catch(Exception ex)
             {
@@ -602,7 +614,7 @@ namespace PelteLin.NET
             try
             {
                 if(string.IsNullOrEmpty(connectionStr)) { throw new Exception("No connection string delivered"); }
-                sql = sql + " SELECT @@IDENTITY AS id";
+                sql = sql + " SELECT SCOPE_IDENTITY() AS id";
                 using(SqlConnection con = new SqlConnection(connectionStr))
                 {
                     using(SqlCommand cmd = new SqlCommand(sql, con))
@@ -751,8 +763,9 @@ namespace PelteLin.NET
         /// <param name="len">The maximum allowed length of the string</param>
         public static string asSQLString(string s, int len)
         {
-            string retS = s.Replace("'", "''");
+            string retS = s;
             if (retS.Length > len) retS = retS.Substring(0, len);
+            retS = retS.Replace("'", "''");
             return "'" + retS + "'";
         }//asSQLString
 
