@@ -941,7 +941,7 @@ namespace CaltaLia.NET
                     case PelteLinObject.I:
                         // Objekt ist neu, direkt aus Collection rauswerfen
                         log.Debug("Object to delete is new...");
-                        this.RemoveAt(obj.Index);
+                        this.Remove(obj);
                         break;
                     case PelteLinObject.G:
                         obj.State = PelteLinObject.D;
@@ -1025,7 +1025,7 @@ namespace CaltaLia.NET
             log.Debug("called PelteLinObjects.integrateToFamily(field1='" + sFieldname1 + "', value1='" + sVal1 + "', field2='" + sFieldname2 + "', value2='" + sVal2 + "')...");
             for (int i = 0; i < this.Count; i++)
             {
-                if (((PelteLinObject)this[i]).getFieldByName(sFieldname1).AsString.Equals(sVal1) &&
+                if (!((PelteLinObject)this[i]).getFieldByName(sFieldname1).AsString.Equals(sVal1) &&
                     ((PelteLinObject)this[i]).getFieldByName(sFieldname2).AsString.Equals(sVal2))
                 {
                     ((PelteLinObject)this[i]).getFieldByName(sFieldname1).putAsString(sVal1);
