@@ -74,6 +74,13 @@ namespace AS6.Tests
 
             Assert.True(rows.storeCollInDB(dbp));   // nothing changed: nothing is sent
             Assert.Equal(0, rows.LastModified);
+
+            rows.findObjectByID("1").getFieldByName("Amount").AsInteger = 8;
+            rows.findObjectByID("1").getFieldByName("Price").AsDecimal = 123456789012m;   // out of range: the update fails
+            Assert.False(rows.storeCollInDB(dbp));
+            rows.findObjectByID("1").getFieldByName("Price").AsDecimal = 2.5m;
+            Assert.True(rows.storeCollInDB(dbp));   // the edit of Amount is still sent
+            Assert.StartsWith("1|beta|8|2.50|", Dump(cs));
         }
 
         [Fact]
@@ -89,10 +96,11 @@ namespace AS6.Tests
             Assert.StartsWith("[{\"idRow\":\"1\",\"Name\":\"alpha\",\"Amount\":\"1\",", json);
             // the grid sends back: the first row edited, the second removed, a new one
             string first = json.Substring(1, json.IndexOf("},{")).Replace("\"Amount\":\"1\"", "\"Amount\":\"5\"");
-            rows.fromJSON<Row>("[" + first + ",{\"idRow\":\"\",\"Name\":\"gamma\",\"Amount\":\"9\"}]");
+            rows.fromJSON<Row>("[" + first + ",{\"idRow\":\"\",\"Name\":\"gamma\",\"Amount\":\"9\"},{\"idRow\":\"\",\"Name\":\"5\\\" disc, red\",\"Amount\":\"4\"}]");
 
             Assert.True(rows.storeCollInDB(dbp));
-            Assert.Equal("1|alpha|5|-|0|tester|1;3|gamma|9|-|1|-|0", Dump(cs));
+            Assert.Equal("1|alpha|5|-|0|tester|1;3|gamma|9|-|1|-|0;4|5\" disc, red|4|-|1|-|0", Dump(cs));
+            Assert.Contains("\"Name\":\"5\\\" disc, red\"", rows.toJSON());
         }
 
         [Fact]

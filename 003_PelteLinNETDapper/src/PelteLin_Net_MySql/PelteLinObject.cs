@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using log4net;
 
 namespace CaltaLia.NET
@@ -350,7 +351,8 @@ namespace CaltaLia.NET
 				}
 			}
 			// update org-values 
-			setOrgData();
+			if (result)
+				setOrgData();
 			
 			if (ds != null)
 				ds.setFree();
@@ -546,7 +548,7 @@ namespace CaltaLia.NET
 			//convert fields
 			foreach (SWDataField fld in fFields)
 			{
-				sJSON = sJSON + (string.IsNullOrEmpty(sJSON) ? string.Empty : ",") + "\"" + fld.FieldnameFromDef + "\":\"" + fld.AsString + "\"";
+				sJSON = sJSON + (string.IsNullOrEmpty(sJSON) ? string.Empty : ",") + "\"" + fld.FieldnameFromDef + "\":\"" + fld.AsString.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 			}
 			return "{" + sJSON + "}";
 		}
@@ -556,16 +558,21 @@ namespace CaltaLia.NET
 		/// </summary>
 		public virtual void fromJSON(System.String json)
 		{
-			foreach (String sPropValueString in json.Substring(1, json.Length - 2).Replace("\"", "").Split(new string[] {","}, StringSplitOptions.RemoveEmptyEntries))
+			foreach (Match m in Regex.Matches(json, @"""((?:[^""\\]|\\.)*)""\s*:\s*(?:""((?:[^""\\]|\\.)*)""|([^,}\s]*))"))
 			{
 				String[] sPropValue = new string[2];
-				sPropValue[0]=sPropValueString.Substring(0,sPropValueString.IndexOf(":"));
-				sPropValue[1]=sPropValueString.Substring(sPropValueString.IndexOf(":")+1);
+				sPropValue[0]=unescapeJSON(m.Groups[1].Value);
+				sPropValue[1]=m.Groups[2].Success ? unescapeJSON(m.Groups[2].Value) : m.Groups[3].Value;
 				//skip if date is empty
 				int iDatatype = getFieldByName(sPropValue[0]).DatatypeFromDef;
 				if ((iDatatype==SJDatatypes.DT_DATE || iDatatype==SJDatatypes.DT_DATETIME || iDatatype==SJDatatypes.DT_TIME) && string.IsNullOrEmpty(sPropValue[1])) continue;
 				getFieldByName(sPropValue[0]).AsString = sPropValue[1];
 			}
+		}
+
+		private static string unescapeJSON(string s)
+		{
+			return Regex.Replace(s, @"\\(.)", "$1");
 		}
     }
 }
