@@ -847,6 +847,10 @@ namespace CaltaLia.NET
 												fIntValue = 0;
 												log.Error("Division by Zero! Not raised.");
 											}
+											else
+											{
+												fIntValue = fIntValue / iValI;
+											}
 										break;
 
 										case PelteLinException.SW_ADD_FUNCTION :
@@ -931,6 +935,10 @@ namespace CaltaLia.NET
 												fDoubleValue = 0.0;
 												log.Error("Division by Zero! Not raised.");
 											}
+											else
+											{
+												fDoubleValue = fDoubleValue / iValF;
+											}
 										break;
 
 										case PelteLinException.SW_ADD_FUNCTION :
@@ -969,6 +977,10 @@ namespace CaltaLia.NET
 											{
 												fDecimalValue = 0;
 												log.Error("Division by Zero! Not raised.");
+											}
+											else
+											{
+												fDecimalValue = fDecimalValue / iValC;
 											}
 										break;
 
@@ -1460,6 +1472,10 @@ namespace CaltaLia.NET
 				case PelteLinException.SWB_DT_FLOAT :
 				case PelteLinException.SWB_DT_BIGINT :
 					fDoubleValue = fVal;
+				break;
+
+				case PelteLinException.SWB_DT_DECIMAL :
+					fDecimalValue = Convert.ToDecimal(fVal);
 				break;
 
 				case PelteLinException.SWB_DT_DATE :
