@@ -90,32 +90,34 @@ namespace CaltaLia.NET
 
             try
             {
-                MySqlDataReader reader = cmd.ExecuteReader();
-
-                if (reader.HasRows)
+                using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
 
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        int indField = reader.GetOrdinal(field);
 
-                        if (reader.IsDBNull(indField))
+                        if (reader.Read())
                         {
-                            ret = "";
+                            int indField = reader.GetOrdinal(field);
+
+                            if (reader.IsDBNull(indField))
+                            {
+                                ret = "";
+                            }
+                            else
+                            {
+
+                                ret = reader.GetString(reader.GetOrdinal(field));
+                            }
                         }
                         else
                         {
-
-                            ret = reader.GetString(reader.GetOrdinal(field));
+                            ret = defValue;
                         }
                     }
-                    else
-                    {
-                        ret = defValue;
-                    }
-                }
 
-                reader.Close();
+                    reader.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -245,21 +247,23 @@ namespace CaltaLia.NET
 
             try
             {
-                MySqlDataReader reader = cmd.ExecuteReader();
-
-                if (reader.HasRows)
+                using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
 
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        ret = getIntFromReader(reader, field, defValue);
+
+                        if (reader.Read())
+                        {
+                            ret = getIntFromReader(reader, field, defValue);
+                        }
                     }
+                    else
+                    {
+                        ret = defValue;
+                    }
+                    reader.Close();
                 }
-                else
-                {
-                    ret = defValue;
-                }
-                reader.Close();
             }
             catch (Exception ex)
             {
@@ -389,21 +393,23 @@ namespace CaltaLia.NET
 
             try
             {
-                MySqlDataReader reader = cmd.ExecuteReader();
-
-                if (reader.HasRows)
+                using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
 
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        ret = getLongFromReader(reader, field, defValue);
+
+                        if (reader.Read())
+                        {
+                            ret = getLongFromReader(reader, field, defValue);
+                        }
                     }
+                    else
+                    {
+                        ret = defValue;
+                    }
+                    reader.Close();
                 }
-                else
-                {
-                    ret = defValue;
-                }
-                reader.Close();
             }
             catch (Exception ex)
             {
@@ -534,21 +540,23 @@ namespace CaltaLia.NET
 
             try
             {
-                MySqlDataReader reader = cmd.ExecuteReader();
-
-                if (reader.HasRows)
+                using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
 
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        ret = getDateTimeFromReader(reader, field, defValue);
+
+                        if (reader.Read())
+                        {
+                            ret = getDateTimeFromReader(reader, field, defValue);
+                        }
                     }
+                    else
+                    {
+                        ret = defValue;
+                    }
+                    reader.Close();
                 }
-                else
-                {
-                    ret = defValue;
-                }
-                reader.Close();
             }
             catch (Exception ex)
             {
@@ -679,22 +687,24 @@ namespace CaltaLia.NET
 
             try
             {
-                MySqlDataReader reader = cmd.ExecuteReader();
-
-                if (reader.HasRows)
+                using (MySqlDataReader reader = cmd.ExecuteReader())
                 {
 
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        ret = getFloatFromReader(reader, field, defValue);
 
+                        if (reader.Read())
+                        {
+                            ret = getFloatFromReader(reader, field, defValue);
+
+                        }
                     }
+                    else
+                    {
+                        ret = defValue;
+                    }
+                    reader.Close();
                 }
-                else
-                {
-                    ret = defValue;
-                }
-                reader.Close();
             }
             catch (Exception ex)
             {
@@ -1152,7 +1162,7 @@ namespace CaltaLia.NET
             string strOBJ = "";
 
             cmd.CommandText = "\r\nSELECT index_name FROM information_schema.statistics \r\nWHERE table_name = @tableName" +
-                              " \r\nAND index_name = @indexName";
+                              " \r\nAND index_name = @indexName AND table_schema = DATABASE()";
             cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@tableName", theTablename ?? "");
             cmd.Parameters.AddWithValue("@indexName", theIndexname ?? "");
@@ -1236,7 +1246,7 @@ namespace CaltaLia.NET
                 throw new Exception("Table or field name isn't specified!");
             }
 
-            cmd.CommandText = "SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @tableName AND  COLUMN_NAME = @columnName";
+            cmd.CommandText = "SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @tableName AND  COLUMN_NAME = @columnName AND TABLE_SCHEMA = DATABASE()";
             cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@tableName", tablename);
             cmd.Parameters.AddWithValue("@columnName", fieldname);
@@ -1362,6 +1372,14 @@ namespace CaltaLia.NET
                 else if (reader.GetFieldType(ind) == typeof(byte))
                 {
                     ret = reader.GetByte(ind);
+                }
+                else if (reader.GetFieldType(ind) == typeof(sbyte))
+                {
+                    ret = reader.GetSByte(ind);
+                }
+                else if (reader.GetFieldType(ind) == typeof(ushort))
+                {
+                    ret = reader.GetUInt16(ind);
                 }
                 else
                 {
