@@ -158,11 +158,13 @@ INSERT INTO tblHistory (idHistory, idxWASRequest, idxWASActivation, Try, Result,
         }
 
         [Fact]
-        public void Exe_MissingScriptEndsWith1_UnreachableSourceWith2()
+        public void Exe_MissingScriptOrAFailedCheckEndsWith1_UnreachableSourceWith2()
         {
             string output;
             Assert.Equal(1, RunExe("run -s as6_g_missing.sql", out output));
             Assert.Contains("ERROR: Scriptfile as6_g_missing.sql can not be found!", output);
+            Assert.Equal(1, RunExe("check -csms \"Data Source=127.0.0.1,1;Initial Catalog=was;User Id=as6;Password=as6pw;Connect Timeout=2\"", out output));
+            Assert.Contains("Check failed!", output);
 
             Assert.Equal(2, RunExe("run -csms \"Data Source=127.0.0.1,1;Initial Catalog=was;User Id=as6;Password=as6pw;Connect Timeout=2\"", out output));
             Assert.Contains("ERROR: The MS SQL database can not be reached", output);

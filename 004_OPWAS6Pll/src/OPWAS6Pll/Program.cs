@@ -236,6 +236,7 @@ namespace OPWAS6UpgPll
                     else
                     {
                         OutputInfo(string.Format("Check failed!   -     Please check the configuration and try again."));
+                        Environment.ExitCode = 1;
                     }
 
                 }
@@ -243,6 +244,7 @@ namespace OPWAS6UpgPll
             catch (Exception ex)
             {
                 OutputError(string.Format("Error in OPWAS6Upg: {0}", ex.Message));
+                Environment.ExitCode = 1;
             }
 
         }
