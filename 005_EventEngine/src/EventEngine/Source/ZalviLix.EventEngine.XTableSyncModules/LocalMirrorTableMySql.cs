@@ -20,6 +20,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     log.Debug(this.DBSourceTable.getLogPrefix() + "Successfully created local mirror table " + this.LocalMirrorTablename);
                 } else {
                     log.Warn(string.Format("{0}Can not create the local mirror table {1}", this.DBSourceTable.getLogPrefix(), this.LocalMirrorTablename));
+                    retval = false;
                 }
 
             } catch (Exception ex) {
