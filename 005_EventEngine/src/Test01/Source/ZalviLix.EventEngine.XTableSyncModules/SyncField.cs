@@ -98,15 +98,15 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
         public string getColumnDefinitionForMSSQL() { // https://docs.microsoft.com/en-us/sql/t-sql/data-types/data-types-transact-sql?view=sql-server-ver15
             string defstr = PelteLin.NET.SWUtilDB.fitMSSQLName(this.Fieldname) + " ";
             switch (this.FieldType.ToLower()) {
-                case "char": case "varchar": case "binary": case "varbinary": case "text":
+                case "char": case "varchar": case "binary": case "varbinary":
                     defstr += this.FieldType + "(" + (this.MaxLength < 0 || this.MaxLength > 8000 ? "max" : this.MaxLength.ToString()) + ")"; break;
-                case "nchar": case "nvarchar": case "ntext":
+                case "nchar": case "nvarchar":
                     defstr += this.FieldType + "(" + (this.MaxLength < 0 || this.MaxLength > 4000 ? "max" : this.MaxLength.ToString()) + ")"; break;
                 case "longtext":
                     defstr += "nvarchar(" + (this.MaxLength < 0 || this.MaxLength > 4000 ? "max" : this.MaxLength.ToString()) + ")"; break;
                 case "bit": case "tinyint": case "smallint": case "int": case "bigint": case "real": case "money":
                 case "datetime2": case "datetime": case "time": case "smalldatetime":
-                case "image": case "sql_variant":
+                case "image": case "sql_variant": case "text": case "ntext":
                     defstr += this.FieldType;
                     break;
                 case "year":
@@ -116,8 +116,8 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     defstr += "varchar(30)"; break;
                 case "numeric": case "decimal":
                     defstr += this.FieldType + "(" + this.Precision + "," + this.Scale + ")"; break;
-                case "float": case "double":
-                    defstr += this.FieldType + "(" + this.Precision + ")"; break;
+                case "float": case "double": // MySql DOUBLE is normalized to float, MS SQL float is double precision too
+                    defstr += "float"; break;
                 default:
                     defstr += this.FieldType + " "; break;
             }
