@@ -27,7 +27,7 @@ namespace SelvaLix.Domain.Services
 			get
 			{
 				if (_myAggregates == null)
-					LoadAll();
+					_myAggregates = new PModuleAggregate(LoadAll());
 				return _myAggregates;
 			}
 		}

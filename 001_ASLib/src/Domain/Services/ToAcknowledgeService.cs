@@ -27,7 +27,7 @@ namespace SelvaLix.Domain.Services
 			get
 			{
 				if (_myAggregates == null)
-					LoadAll();
+					_myAggregates = new ToAcknowledgeAggregate(LoadAll());
 				return _myAggregates;
 			}
 		}

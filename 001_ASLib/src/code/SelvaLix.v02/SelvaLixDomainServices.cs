@@ -39,7 +39,7 @@ namespace SelvaLix.Domain.Services
         {
             get
             {
-               if(_myAggregates == null) LoadAll();
+               if(_myAggregates == null) _myAggregates = new CompanyInformationAggregate(LoadAll());
                return _myAggregates;
             }
         }
@@ -314,7 +314,7 @@ namespace SelvaLix.Domain.Services
          {
              get
              {
-                 if(_myAggregates == null) LoadAll();
+                 if(_myAggregates == null) _myAggregates = new CustomerInfoReferenceIdAggregate(LoadAll());
                  return _myAggregates;
              }
          }
@@ -426,7 +426,7 @@ namespace SelvaLix.Domain.Services
          {
              get
              {
-                 if(_myAggregates == null) LoadAll();
+                 if(_myAggregates == null) _myAggregates = new FieldMappingAggregate(LoadAll());
                  return _myAggregates;
              }
          }
@@ -538,7 +538,7 @@ namespace SelvaLix.Domain.Services
          {
              get
              {
-                 if(_myAggregates == null) LoadAll();
+                 if(_myAggregates == null) _myAggregates = new PConfigAggregate(LoadAll());
                  return _myAggregates;
              }
          }
@@ -600,7 +600,7 @@ namespace SelvaLix.Domain.Services
          {
              get
              {
-                 if(_myAggregates == null) LoadAll();
+                 if(_myAggregates == null) _myAggregates = new PKeyGenConfAggregate(LoadAll());
                  return _myAggregates;
              }
          }
@@ -849,7 +849,7 @@ namespace SelvaLix.Domain.Services
          {
              get
              {
-                 if(_myAggregates == null) LoadAll();
+                 if(_myAggregates == null) _myAggregates = new PLicenceAggregate(LoadAll());
                  return _myAggregates;
              }
          }
