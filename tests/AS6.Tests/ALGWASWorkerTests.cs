@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L14 (A2, A3): ALGWASWorker_obsolete checks and activates the server's own licence with ALGWAS.exe, named by the
+    // ALGWASWorker_obsolete checks and activates the server's own licence with ALGWAS.exe, named by the
     // appSetting ALGWAS; its stand-in (stubs/ALGWAS) always refuses
     [Collection("ASConfiguration")]
     public class ALGWASWorkerTests

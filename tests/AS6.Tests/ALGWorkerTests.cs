@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L14 (A1): ALGWorker_obsolete.doALGCall runs the outside key generator (stand-in stubs/AutoLicGenerator)
+    // ALGWorker_obsolete.doALGCall runs the outside key generator (stand-in stubs/AutoLicGenerator)
     // found in the example project's GeneratorPath (<basedir>/alg) under its GeneratorApp
     [Collection("ASConfiguration")]
     public class ALGWorkerTests

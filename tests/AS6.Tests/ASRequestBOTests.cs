@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W2's first step: a client's request stored with its instcodes (LPAdvRequest.protocolRequest -> ASRequestBO.SaveWithInstcodes) and read back
+    // The first step of an activation: a client's request stored with its instcodes (LPAdvRequest.protocolRequest -> ASRequestBO.SaveWithInstcodes) and read back
     public class ASRequestBOTests
     {
         private static LPAdvRequest Request(string instcodes)

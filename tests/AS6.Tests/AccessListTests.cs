@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L5: black and white lists of the admin application, each saved with its values in one transaction and loaded back
+    // Black and white lists of the admin application, each saved with its values in one transaction and loaded back
     public class AccessListTests
     {
         private static AccessListBO NewList(string name, bool isBlacklist, params string[] values)

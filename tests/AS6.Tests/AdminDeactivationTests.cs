@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L3: the admin GUI deactivates a slot of an activation, or re-runs a stored client request as a deactivation in the name of its user,
+    // The admin GUI deactivates a slot of an activation, or re-runs a stored client request as a deactivation in the name of its user,
     // through the WSWorker of the web service, on keys a client activated before
     [Collection("ASConfiguration")]
     public class AdminDeactivationTests

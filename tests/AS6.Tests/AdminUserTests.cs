@@ -12,7 +12,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L4: the admin application's users, with the projects they may see and their access lists, on the schema of DatabaseUpdater
+    // The admin application's users, with the projects they may see and their access lists, on the schema of DatabaseUpdater
     // (users admin and supervisor) and the projects of the shipped configuration; the per-user session timeout of its pages
     [Collection("ASConfiguration")]
     public class AdminUserTests

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L7: the admin application joins customers (their reference ids and activations) onto one new customer
+    // The admin application joins customers (their reference ids and activations) onto one new customer
     [Collection("ASConfiguration")]
     public class CustomerJoinTests
     {

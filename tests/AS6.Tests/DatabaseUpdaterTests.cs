@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W1: the AS6 schema on an empty MySQL database
+    // The AS6 schema on an empty MySQL database
     public class DatabaseUpdaterTests
     {
         private static long Count(string cs, string sql)

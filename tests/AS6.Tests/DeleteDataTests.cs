@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L6: the admin application deletes an activation with all its data (LVSBO.DeleteKey), a licence value set (DeleteLVS), marks an LVS changed
+    // The admin application deletes an activation with all its data (LVSBO.DeleteKey), a licence value set (DeleteLVS), marks an LVS changed
     [Collection("ASConfiguration")]
     public class DeleteDataTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L2: keys generated for the shipped example project and analysed back to their values
+    // Keys generated for the shipped example project and analysed back to their values
     [Collection("ASConfiguration")]
     public class KeyGenerationTests
     {

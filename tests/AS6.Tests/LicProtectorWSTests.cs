@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W1 and a job over HTTP: the site of 001_ASLib/site/build-site.sh, served by fastcgi-mono-server4 behind nginx on free ports
+    // The web service over HTTP: the site of 001_ASLib/site/build-site.sh, served by fastcgi-mono-server4 behind nginx on free ports
     // over an empty database; its start creates the schema and imports the example project, then ChkLic answers
     public class LicProtectorWSTests
     {

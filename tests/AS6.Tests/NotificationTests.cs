@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L8: the admin application reads a user's due notifications from the notification file (shipped with its XSD in 001_ASLib/config)
+    // The admin application reads a user's due notifications from the notification file (shipped with its XSD in 001_ASLib/config)
     // and stores that the user has seen or rejected one (tblUserNotification)
     [Collection("ASConfiguration")]
     public class NotificationTests

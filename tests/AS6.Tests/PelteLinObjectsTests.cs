@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // job L11: legacy row objects (PelteLinObjects / PelteLinObject / SWDataField) on MariaDB
+    // Legacy row objects (PelteLinObjects / PelteLinObject / SWDataField) on MariaDB
     public class PelteLinObjectsTests
     {
         public class Row : PelteLinObject { }

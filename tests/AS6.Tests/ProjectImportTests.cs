@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W1: licprotectorws.config, pconfig/, workflow and project XML -> tblProject/tblPLicence/tblPModule/tblPConfig -> ASConfiguration.Projects
+    // Licprotectorws.config, pconfig/, workflow and project XML -> tblProject/tblPLicence/tblPModule/tblPConfig -> ASConfiguration.Projects
     [Collection("ASConfiguration")]
     public class ProjectImportTests
     {

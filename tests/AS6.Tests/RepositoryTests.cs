@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // job L12: Repository / EntityService load, save (insert with new id, update of changed columns), delete; through a 001 service
+    // Repository / EntityService load, save (insert with new id, update of changed columns), delete; through a 001 service
     public class RepositoryTests
     {
         private static string CreateCustomerInfoTable(string database)

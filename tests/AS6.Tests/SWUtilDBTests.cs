@@ -30,7 +30,7 @@ insert into tblProject (Projectname, Price, Rate, Created, Counter) values
         public void Dispose() { StandIn.Dispose(); }
     }
 
-    // job L13: SWUtilDB, the MS SQL query helpers, against the MS SQL Server stand-in over MariaDB
+    // SWUtilDB, the MS SQL query helpers, against the MS SQL Server stand-in over MariaDB
     public class SWUtilDBTests : IClassFixture<SWUtilDBServer>
     {
         private readonly SWUtilDBServer server;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // F1: SWUtilForm.SetTextInCombo on a real ComboBox (needs the X display: the tests run under xvfb-run)
+    // SWUtilForm.SetTextInCombo on a real ComboBox (needs the X display: the tests run under xvfb-run)
     public class SWUtilFormTests
     {
         [Fact]

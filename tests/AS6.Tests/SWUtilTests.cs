@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // job L13: SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing and the SWUtilMySql query helpers
+    // SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing and the SWUtilMySql query helpers
     public class SWUtilTests
     {
         [Fact]

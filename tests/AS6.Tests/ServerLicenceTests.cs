@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W1: the server's own licence (vendor's licence service = stand-in in stubs/OPLicence that always refuses)
+    // The server's own licence (vendor's licence service = stand-in in stubs/OPLicence that always refuses)
     [Collection("ASConfiguration")]
     public class ServerLicenceTests
     {

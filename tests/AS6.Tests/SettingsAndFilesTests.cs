@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L9: the admin application's settings file, the files it keeps in the database, the instcode info box and the shop article of an order
+    // The admin application's settings file, the files it keeps in the database, the instcode info box and the shop article of an order
     [Collection("ASConfiguration")]
     public class SettingsAndFilesTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // L10: the texts of the language file, the browser's language, return-code texts, the instcode string of a manual activation,
+    // The texts of the language file, the browser's language, return-code texts, the instcode string of a manual activation,
     // and the encryption of configuration secrets
     [Collection("ASConfiguration")]
     public class TextsAndSecretsTests

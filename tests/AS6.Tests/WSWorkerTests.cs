@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // W2-W8: the calls of the web service through one WSWorker, as the service calls it (client IP, request id, system type),
+    // The calls of the web service through one WSWorker, as the service calls it (client IP, request id, system type),
     // on the schema of DatabaseUpdater and the shipped example project
     [Collection("ASConfiguration")]
     public class WSWorkerTests

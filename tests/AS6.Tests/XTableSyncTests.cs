@@ -7,7 +7,7 @@ using ZalviLix.EventEngine.XTableSyncModules;
 namespace AS6.Tests
 {
     /// <summary>
-    /// Job L1: XTableSyncWorker.DoTheSync copies/syncs one table MySQL -> MySQL (MariaDB) and MS SQL (the stand-in) -> MySQL.
+    /// XTableSyncWorker.DoTheSync copies/syncs one table MySQL -> MySQL (MariaDB) and MS SQL (the stand-in) -> MySQL.
     /// </summary>
     public class XTableSyncTests
     {
