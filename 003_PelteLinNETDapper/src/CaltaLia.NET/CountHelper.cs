@@ -82,39 +82,39 @@ namespace CaltaLia.NET {
 
         public TimeSpan GetDurationSinceLastSplit()
         {
-            TimeSpan timepremtnt = TimeSpan.Zero;
+            TimeSpan duration = TimeSpan.Zero;
             if (((this.endTime == DateTime.MinValue)
                         && (this.startTime != DateTime.MinValue)
                         && this.lastSplitTime == DateTime.MinValue)) {
-                timepremtnt = DateTime.Now - this.startTime;
+                duration = DateTime.Now - this.startTime;
             } else if (((this.endTime == DateTime.MinValue)
                 && (this.startTime != DateTime.MinValue))) {
-                timepremtnt = DateTime.Now - this.lastSplitTime;
+                duration = DateTime.Now - this.lastSplitTime;
             } else {
-                timepremtnt = TimeSpan.Zero;
+                duration = TimeSpan.Zero;
             }
-            return timepremtnt;
+            return duration;
         }
         public TimeSpan GetDuration()
         {
-            TimeSpan timepremtnt = TimeSpan.Zero;
+            TimeSpan duration = TimeSpan.Zero;
             if (((this.endTime == DateTime.MinValue) && (this.startTime == DateTime.MinValue)))
             {
-                timepremtnt = TimeSpan.Zero;
+                duration = TimeSpan.Zero;
             }
             else if (((this.endTime == DateTime.MinValue) && (this.startTime != DateTime.MinValue)))
             {
-                timepremtnt = DateTime.Now - this.startTime;
+                duration = DateTime.Now - this.startTime;
             }
             else if (((this.endTime != DateTime.MinValue) && (this.startTime == DateTime.MinValue)))
             {
-                timepremtnt = TimeSpan.Zero;
+                duration = TimeSpan.Zero;
             }
             else
             {
-                timepremtnt = this.endTime - this.startTime;
+                duration = this.endTime - this.startTime;
             }
-            return timepremtnt;
+            return duration;
         }
         public void SetCounter(String counterid, Int32 val)
         {

@@ -145,8 +145,8 @@ namespace CaltaLia.NET
 		}
 		private void  InitBlock()
 		{
-			fState = 1;
-			fInfo = 0;
+			fState = ObjectStates.OS_NEW;
+			fInfo = PelteLinConstants.INFO_NOINFO;
 		}
 		
 		
@@ -190,10 +190,10 @@ namespace CaltaLia.NET
 				}
 				catch (Exception e)
 				{
-					log.Error((Object) ("Error in PelteLinObject.readFromRecord(table " + collection.FieldDefs.Tablename + ")."),e);
+					log.Error("Error in PelteLinObject.readFromRecord(table " + collection.FieldDefs.Tablename + ").", e);
 					sLastInfo = e.Message;
 					result = false;
-					fInfo = -105;
+					fInfo = PelteLinConstants.INFO_READ_FAILED;
 				}
 			}
 			else
@@ -274,10 +274,10 @@ namespace CaltaLia.NET
 					catch (Exception e)
 					{
 						sLastInfo = e.Message;
-						log.Error((Object) ("Error in PelteLinObject.storeInRecord()."),e);
+						log.Error("Error in PelteLinObject.storeInRecord().", e);
 						if(log.IsErrorEnabled)log.Error("Failed insert-query: " + ds.SQL);
 						result = false;
-						fInfo = -104;
+						fInfo = PelteLinConstants.INFO_INSERT_FAILED;
 					}
 				}
 				else if (fState == ObjectStates.OS_LOADED)
@@ -316,10 +316,10 @@ namespace CaltaLia.NET
 						catch (Exception e)
 						{
 							sLastInfo = e.Message;
-							log.Error((Object) ("Error in PelteLinObject.storeInRecord()."),e);
+							log.Error("Error in PelteLinObject.storeInRecord().", e);
 							if (log.IsErrorEnabled) log.Error("Failed update-query: " + ds.SQL);
 							result = false;
-							fInfo = -103;
+							fInfo = PelteLinConstants.INFO_UPDATE_FAILED;
 						}
 					}
 				}
@@ -343,10 +343,10 @@ namespace CaltaLia.NET
 					catch (Exception e)
 					{
 						sLastInfo = e.Message;
-						log.Error((Object) ("Error in PelteLinObject.storeInRecord()."),e);
+						log.Error("Error in PelteLinObject.storeInRecord().", e);
 						if(log.IsErrorEnabled)log.Error("Failed delete-query: " + ds.SQL);
 						result = false;
-						fInfo = -102;
+						fInfo = PelteLinConstants.INFO_DELETE_FAILED;
 					}
 				}
 			}
@@ -464,8 +464,8 @@ namespace CaltaLia.NET
 		/// </summary>
 		public virtual void  logObject(bool showOrg)
 		{
-			String tranceText = "Object of " + collection.FieldDefs.Tablename + "\n" + "---------------------------\n" + " state is " + State + ", changed is " + getChanged() + ", index is " + Index + "\n";
-			log.Info(tranceText + fFields.getValuesToLog(showOrg) + "++++++++++++++++++++++++++++++++++");
+			String headerText = "Object of " + collection.FieldDefs.Tablename + "\n" + "---------------------------\n" + " state is " + State + ", changed is " + getChanged() + ", index is " + Index + "\n";
+			log.Info(headerText + fFields.getValuesToLog(showOrg) + "++++++++++++++++++++++++++++++++++");
 		}
 		
 		/// <summary>
@@ -504,11 +504,11 @@ namespace CaltaLia.NET
 						case SJDatatypes.DT_UC_CHAR:
 							i = - other.getFieldByName(collection.Sortfield).AsString.CompareTo(fld.AsString);
 							break;
-						case 2:
-						case 3:
-						case 11:
-						case 16:
-						case 20:
+						case PelteLinConstants.SMALLINT:
+						case PelteLinConstants.INTEGER:
+						case PelteLinConstants.BOOLEAN:
+						case PelteLinConstants.TINYINT:
+						case PelteLinConstants.BIGINT:
 							i = fld.AsInteger - other.getFieldByName(collection.Sortfield).AsInteger;
 							break;
 						case SJDatatypes.DT_FLOAT:

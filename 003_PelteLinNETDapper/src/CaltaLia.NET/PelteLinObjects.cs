@@ -1322,7 +1322,7 @@ namespace CaltaLia.NET
             String idField = String.Empty;
             foreach (SWDataFieldDef def in this.fFieldDefs)
             {
-                if (def.Fieldtype == 4)
+                if (def.Fieldtype == PelteLinException.SWB_IO_FIELD)
                 {
                     idField = def.Fieldname;
                     break;

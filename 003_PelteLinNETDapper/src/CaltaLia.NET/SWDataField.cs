@@ -1635,7 +1635,7 @@ namespace CaltaLia.NET
 				case PelteLinException.SWB_DT_DECIMAL :
 					if (bVal)
 					{
-						fDecimalValue = Convert.ToDecimal(new decimal(1));
+						fDecimalValue = new decimal(1);
 					}
 					else
 					{

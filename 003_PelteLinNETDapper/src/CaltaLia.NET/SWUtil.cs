@@ -67,9 +67,9 @@ namespace CaltaLia.NET
 
         public static DateTime parseISO(string input)
         {
-          string ass = input;
+          string sNormalized = input;
           if (!String.IsNullOrEmpty(input) && StringExtensions.Right(input,1) == "Z" && input.Length > 1) {
-            ass = input.Substring(0, input.Length - 1) + "+0000";
+            sNormalized = input.Substring(0, input.Length - 1) + "+0000";
           }
           String[] format = {
             //ISO with time zone
@@ -98,7 +98,7 @@ namespace CaltaLia.NET
             "HH:mm"};
             DateTime date;
 
-            if (DateTime.TryParseExact(ass, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out date))
+            if (DateTime.TryParseExact(sNormalized, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out date))
             {
                 return date;
             }
@@ -938,9 +938,7 @@ namespace CaltaLia.NET
 
         public static string DateTimeToSWString(DateTime dt)
         {
-            string sReturn = "";
-            sReturn = dt.ToString("yyyy-MM-ddTHH:mm:ss.ffffff");
-            return sReturn;            
+            return dt.ToString("yyyy-MM-ddTHH:mm:ss.ffffff");
         }
 
         public static DateTime SWStringToDateTime(string datetimestring, DateTime defaultdt)
@@ -1033,16 +1031,16 @@ namespace CaltaLia.NET
         public static string removeUnicodeChars(string s)
         {
             string sReturn = "";
-            bool bhasapproved = false;
+            bool bHasUnicode = false;
             for(int i = 0; i < s.Length; i++)
             {
                 if(s[i] > 255)
                 {
-                    bhasapproved = true;
+                    bHasUnicode = true;
                     break;
                 }
             }
-            if(bhasapproved)
+            if(bHasUnicode)
             {
                 for(int i = 0; i < s.Length; i++)
                 {
@@ -1095,16 +1093,16 @@ namespace CaltaLia.NET
             if (xmlNode != null) 
             {
                // alle werte sind vorhanden, dann new xml
-             XmlElement helt = xmlDoc.CreateElement(sName);
+             XmlElement xmlElement = xmlDoc.CreateElement(sName);
                if(sPropertyName != "") {
-               XmlAttribute haelt = xmlDoc.CreateAttribute(sPropertyName);
-               haelt.Value = sPropertyValue;
-               helt.Attributes.Append(haelt);
+               XmlAttribute xmlAttribute = xmlDoc.CreateAttribute(sPropertyName);
+               xmlAttribute.Value = sPropertyValue;
+               xmlElement.Attributes.Append(xmlAttribute);
              }
                if(sValue != "") {
-               helt.InnerText = sValue;
+               xmlElement.InnerText = sValue;
              }
-                retNode = xmlNode.AppendChild(helt);             
+                retNode = xmlNode.AppendChild(xmlElement);             
             } 
             else 
             {

@@ -974,8 +974,8 @@ namespace CaltaLia.NET
         /// <returns> string quoted by ', backslashes doubled and single quotes inside replaced by two single quotes.</returns>
         public static string asSQLString(string s)
         {
-            string riscaped = s.Replace("\\", "\\\\").Replace("'", "''");
-            return "'" + riscaped + "'";
+            string escaped = s.Replace("\\", "\\\\").Replace("'", "''");
+            return "'" + escaped + "'";
         }
 
         /// <summary>
@@ -983,24 +983,24 @@ namespace CaltaLia.NET
         /// </summary>
         public static string asSQLString(string s, int len)
         {
-            string riscaped = s.Replace("\\", "\\\\").Replace("'", "''");
+            string escaped = s.Replace("\\", "\\\\").Replace("'", "''");
 
-            if (riscaped.Length > len)
+            if (escaped.Length > len)
             {
-                riscaped = riscaped.Substring(0, len);
+                escaped = escaped.Substring(0, len);
                 // never leave a dangling escape character at the end
-                while (riscaped.EndsWith("\\") && (riscaped.Length - riscaped.TrimEnd('\\').Length) % 2 == 1)
+                while (escaped.EndsWith("\\") && (escaped.Length - escaped.TrimEnd('\\').Length) % 2 == 1)
                 {
-                    riscaped = riscaped.Substring(0, riscaped.Length - 1);
+                    escaped = escaped.Substring(0, escaped.Length - 1);
                 }
-                int quotes = riscaped.Length - riscaped.TrimEnd('\'').Length;
+                int quotes = escaped.Length - escaped.TrimEnd('\'').Length;
                 if (quotes % 2 == 1)
                 {
-                    riscaped = riscaped.Substring(0, riscaped.Length - 1);
+                    escaped = escaped.Substring(0, escaped.Length - 1);
                 }
             }
 
-            return "'" + riscaped + "'";
+            return "'" + escaped + "'";
         }
 
 
