@@ -234,13 +234,13 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                             dropTargetTable = true;
                         }
 
-                        if (LocalMirrorTable.LocalMirrorMode == 2)
+                        if (LocalMirrorTable.LocalMirrorMode == TableSyncConst.LOCALMIRRORMODE_REBUILD)
                         {
                             log.Debug(getLogPrefix() + "LocalMirrorMode is REBUILD, so the target table " + stTarget.Tablename + " will be rebuilt.");
                             dropTargetTable = true;
                         }
 
-                        if (LocalMirrorTable.LocalMirrorMode == 1 && noOfTargetRows != LocalMirrorTable.NoOfRows && LocalMirrorTable.NoOfRows > 0)
+                        if (LocalMirrorTable.LocalMirrorMode == TableSyncConst.LOCALMIRRORMODE_USE && noOfTargetRows != LocalMirrorTable.NoOfRows && LocalMirrorTable.NoOfRows > 0)
                         {
                             if (IgnoreSizeDifferences)
                             {
@@ -250,7 +250,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                             {
                                 log.Debug(getLogPrefix() + "Number of rows in target (" + noOfTargetRows + ") is different to the number of rows in the local Mirror Table (" + LocalMirrorTable.NoOfRows + "). Both will be rebuild...");
                                 dropTargetTable = true;
-                                LocalMirrorTable.LocalMirrorMode = 2;
+                                LocalMirrorTable.LocalMirrorMode = TableSyncConst.LOCALMIRRORMODE_REBUILD;
                                 LocalMirrorTable.prepareLocalMirrorTable();
                             }
                         }

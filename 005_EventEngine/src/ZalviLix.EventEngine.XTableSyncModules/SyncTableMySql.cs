@@ -248,8 +248,8 @@ WHERE TABLE_NAME = @tablename AND TABLE_SCHEMA = DATABASE()", con))
                     log.Warn(getLogPrefix() + @"Modifying table " + Tablename + @" seems to have failed!");
                 }
 
-                Boolean deftrue = this.buildStructureOfTable(TimestampField);
-                if (deftrue)
+                Boolean structureBuilt = this.buildStructureOfTable(TimestampField);
+                if (structureBuilt)
                 {
                     log.Debug(getLogPrefix() + @"Analyzing " + TableSyncConst.getDBTypeName(dbtype) + " table " + Tablename + " succeeded.");
                 }
@@ -1123,7 +1123,7 @@ UPDATE
                 }
                 this.MyWorker.Progress(String.Format("{1}{0}", this.Tablename, String.IsNullOrEmpty(this.ThreadId) ? string.Empty : string.Format("Thread{0} ", this.ThreadId)),
                                         hadErrorsAtSyncing || cis["Errors"].value > 0 ? -1 : 0, this.NoOfSourceRows, true);
-                retval = 0;
+                retval = TableSyncConst.ERRCODE_Ok;
             }
             catch (Exception e)
             {

@@ -204,7 +204,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                 DateTime start = System.DateTime.Now;
 
                 int err = SourceTable.prepareSync(TargetTable);
-                if (err == 0)
+                if (err == TableSyncConst.ERRCODE_Ok)
                 {
                     SourceTable.runSyncLoop(TargetTable, ci);
                 }
@@ -225,7 +225,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules
                     );
                 log.Debug(" Running time: " + runtime.ToString());
 
-                if (err == 0)
+                if (err == TableSyncConst.ERRCODE_Ok)
                 {
                     log.Debug("  " + ci["Looped"].value + " source records where processed");
                     log.Debug("  " + ci["Identical"].value + " source records where identical on target");
