@@ -1505,7 +1505,7 @@ WHERE Ifnull(DefaultView, '') = ''";
                                     command.ExecuteNonQuery();
 #pragma warning restore 812
                                 }
-								string storedpw = @"
+								string createProcedureSql = @"
 DROP Procedure if exists lpCopyLicenseFile;
 
 DELIMITER //
@@ -1624,7 +1624,7 @@ BEGIN
 	SET idLicValueSetNew = xxResult;
 END //
 DELIMITER ;";
-								MySqlScript script = new MySqlScript(connection, storedpw);
+								MySqlScript script = new MySqlScript(connection, createProcedureSql);
 #pragma warning disable 812
 								script.Execute();
 #pragma warning restore 812

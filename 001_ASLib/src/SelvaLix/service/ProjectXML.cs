@@ -711,9 +711,9 @@ namespace SelvaLix.service
             {
                 XmlElement lnode = xmldoc.CreateElement("Config");
                 lnode.InnerText = Configvalue;
-                XmlAttribute lduration = xmldoc.CreateAttribute("name");
-                lduration.Value = Configname;
-                lnode.Attributes.Append(lduration);
+                XmlAttribute lname = xmldoc.CreateAttribute("name");
+                lname.Value = Configname;
+                lnode.Attributes.Append(lname);
                 XmlAttribute lisvis = xmldoc.CreateAttribute("visible");
                 lisvis.Value = Convert.ToString(isVisible);
                 lnode.Attributes.Append(lisvis);

@@ -1399,10 +1399,10 @@ where idToAcknowledge = {0}", ackID)) >= 0)
                         ret += "Checking all projects:\n<br>";
                         for (int i = 0; i < ASConfiguration.Projects.Count; i++)
                         {
-                            bool dummyok = true;
+                            bool projectOk = true;
                             bool dummy = false;
-                            ret += ((WebProject)ASConfiguration.Projects[i]).testConfiguration(ref dummyok, ref dummy);
-                            ok &= dummyok;
+                            ret += ((WebProject)ASConfiguration.Projects[i]).testConfiguration(ref projectOk, ref dummy);
+                            ok &= projectOk;
                         }
                     }
                     else
@@ -1415,10 +1415,10 @@ where idToAcknowledge = {0}", ackID)) >= 0)
                         }
                         else
                         {
-                            bool dummyok = true;
+                            bool projectOk = true;
                             bool dummy = false;
-                            ret += theProject.testConfiguration(ref dummyok, ref dummy);
-                            ok &= dummyok;
+                            ret += theProject.testConfiguration(ref projectOk, ref dummy);
+                            ok &= projectOk;
                         }
                     }
 

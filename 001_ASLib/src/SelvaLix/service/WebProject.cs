@@ -2034,55 +2034,55 @@ namespace SelvaLix.service
         /// </summary>
         public string testConfiguration(ref bool ok, ref bool warn)
         {
-            string log = "Testing project '" + Projectname + "':\n";
+            string report = "Testing project '" + Projectname + "':\n";
             ok = true;
             warn = false;
 
             if (CheckActivationKeys.Equals(false))
             {
-                log += "  Warning: CheckActivationKeys is off.";
+                report += "  Warning: CheckActivationKeys is off.";
                 warn = true;
             }
 
             if (CheckEntries.Equals(false))
             {
-                log += "  Warning: CheckEntries is off.";
+                report += "  Warning: CheckEntries is off.";
                 warn = true;
             }
 
             if (NoOfAllowedKeyOccur.Equals(0))
             {
-                log += "  Warning: NoOfAllowedKeyOccur is 0.";
+                report += "  Warning: NoOfAllowedKeyOccur is 0.";
                 warn = true;
             }
 
             if (NoOfAllowedEntryOccur.Equals(0))
             {
-                log += "  Warning: NoOfAllowedEntryOccur is 0.";
+                report += "  Warning: NoOfAllowedEntryOccur is 0.";
                 warn = true;
             }
 
             if (NoOfAllowedInitOccur.Equals(0))
             {
-                log += "  Warning: NoOfAllowedInitOccur is 0.";
+                report += "  Warning: NoOfAllowedInitOccur is 0.";
                 warn = true;
             }
 
             if (NewWebActivationForModule.Equals((int)AppConstants.eModuleActivation.DONE).Equals(false))
             {
-                log += "  Warning: NewWebActivationForModule is not set to default 'activated/done'.";
+                report += "  Warning: NewWebActivationForModule is not set to default 'activated/done'.";
                 warn = true;
             }
 
             if (TicketValidMinutes > 1440)
             {
-                log += "  Warning: TicketValidMinutes is set to a large value (" + System.Convert.ToString(TicketValidMinutes) + " minutes).";
+                report += "  Warning: TicketValidMinutes is set to a large value (" + System.Convert.ToString(TicketValidMinutes) + " minutes).";
                 warn = true;
             }
 
             if (TicketValidMinutes < 3)
             {
-                log += "  Warning: TicketValidMinutes is set to a small value (" + System.Convert.ToString(TicketValidMinutes) + " minutes). This may be problematic in environments covering several timezones.";
+                report += "  Warning: TicketValidMinutes is set to a small value (" + System.Convert.ToString(TicketValidMinutes) + " minutes). This may be problematic in environments covering several timezones.";
                 warn = true;
             }
 
@@ -2096,11 +2096,11 @@ namespace SelvaLix.service
             }
             if (count == 0)
             {
-                log += ">>> No InstCodeTypes set. Set at least one type!";
+                report += ">>> No InstCodeTypes set. Set at least one type!";
                 ok = false;
             }
 
-            return log;
+            return report;
         }
 
         public int getCheckModuleDays(string module)
@@ -2133,10 +2133,10 @@ namespace SelvaLix.service
             allowedIP = allowedIP.Replace(";", " ");
             allowedIP = allowedIP.Replace("  ", " ");
 
-            String[] myIps = new string[1];
-            myIps[0] = " ";
+            String[] separators = new string[1];
+            separators[0] = " ";
 
-            String[] myIPs = allowedIP.Split(myIps, StringSplitOptions.RemoveEmptyEntries);
+            String[] myIPs = allowedIP.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             foreach (string myIP in myIPs)
             {
                 Regex wmIPregex = new Regex("^" + myIP.Replace(".", "\\.").Replace("*", ".*") + "$",

@@ -176,9 +176,9 @@ namespace SelvaLix.Domain.BObjects
             
             try
             {
-                bool ic = conOfTrans == null;
+                bool ownConnection = conOfTrans == null;
                 MySqlConnection conToUse;
-                if (ic)
+                if (ownConnection)
                 {
                     conToUse = new MySqlConnection(_cs);
                     conToUse.Open();
