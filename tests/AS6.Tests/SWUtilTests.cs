@@ -1,5 +1,6 @@
 using System;
 using CaltaLia.NET;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace AS6.Tests
@@ -64,6 +65,15 @@ namespace AS6.Tests
             Assert.Equal("alpha", SWUtilMySql.getStringByQuery(cs, "select Projectname from tblProject order by idProject", "Projectname", ""));
             Assert.True(SWUtilMySql.existsRecord(cs, "select * from tblProject where Projectname = 'alpha'"));
             Assert.False(SWUtilMySql.existsRecord(cs, "select * from tblProject where Projectname = 'gamma'"));
+
+            using (MySqlConnection con = new MySqlConnection(cs))
+            {
+                con.Open();
+                MySqlCommand cmd = new MySqlCommand("select Projectname from tblProject", con);
+                Assert.Equal(-1, SWUtilMySql.getIntegerByQuery(cmd, "Projectname", -1));   // no integer: the reader is closed all the same
+                cmd.CommandText = "select idProject from tblProject where Projectname = 'beta'";
+                Assert.Equal(2, SWUtilMySql.getIntegerByQuery(cmd, "idProject", -1));
+            }
         }
     }
 }
