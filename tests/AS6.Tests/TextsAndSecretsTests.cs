@@ -1,3 +1,4 @@
+using System.IO;
 using System.Security.Cryptography;
 using System.Web;
 using System.Web.Hosting;
@@ -39,6 +40,16 @@ namespace AS6.Tests
             Assert.True(LanguageCollection.Exists("English"));
             Assert.False(LanguageCollection.Exists("german"));
             Assert.Equal("English", LanguageCollection.Languages.GetLanguageByCode(LanguageCollection.Languages["english"].Code).Name);
+
+            // a second language that has only some of the texts
+            string file = Path.Combine(TestConfig.BaseDir, "language-de.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(TestConfig.BaseDir, "language.xml"))
+                .Replace("<references>", "<language><name>Deutsch</name><shortname>german</shortname><tagname>german</tagname><code>de</code></language>\n  <references>")
+                .Replace("<english>Information</english>", "<english>Information</english><german>Hinweis</german>"));
+            LanguageCollection.ReadLanguageFile(file);
+            Assert.Equal("Hinweis", LanguageCollection.getTextForID("german", 306));
+            Assert.Equal("yes", LanguageCollection.getTextForID("german", 4054));
+            TestConfig.CopyShippedConfig();
         }
 
         [Fact]
