@@ -1,11 +1,12 @@
 using System;
+using System.Threading.Tasks;
 using CaltaLia.NET;
 using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace AS6.Tests
 {
-    // SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing and the SWUtilMySql query helpers
+    // SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing, commands and the SWUtilMySql query helpers
     public class SWUtilTests
     {
         [Fact]
@@ -53,6 +54,21 @@ namespace AS6.Tests
             Assert.Equal(duration, helpers.GetDuration("Copy"));
             Assert.Equal(2, helpers.GetCounter("copy", "ROWS"));
             Assert.Single(helpers);
+        }
+
+        [Fact]
+        public void CommandsWithLargeOutputOrReadingTheirInputEnd()
+        {
+            // more output than a pipe holds, on stdout and on stderr, and a command that reads its input
+            Task<string> output = Task.Run(() => SWUtil.RunCommandAndGetOutput("seq", "1 100000"));
+            Assert.True(output.Wait(30000));
+            Assert.EndsWith("\n100000\n", output.Result);
+            Task<bool> failed = Task.Run(() => SWUtil.RunCommand("sh", "-c \"seq 1 100000 >&2; exit 3\""));
+            Assert.True(failed.Wait(30000));
+            Assert.False(failed.Result);
+            Task<bool> reading = Task.Run(() => SWUtil.RunCommand("cat", ""));
+            Assert.True(reading.Wait(30000));
+            Assert.True(reading.Result);
         }
 
         [Fact]

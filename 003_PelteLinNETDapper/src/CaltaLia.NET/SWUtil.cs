@@ -1295,6 +1295,10 @@ namespace CaltaLia.NET
                     Arguments = sParameters 
                 } 
             );
+            process.StandardInput.Close();
+            // read both streams while the command runs, else it blocks on a full pipe
+            System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+            System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
             process.WaitForExit();
             int iReturnCode = process.ExitCode;         
 
@@ -1302,7 +1306,7 @@ namespace CaltaLia.NET
             {
                 try
                 {                       
-                    log.Debug("Output: " + process.StandardOutput.ReadToEnd());
+                    log.Debug("Output: " + output.Result);
                 }
                 catch
                 {
@@ -1314,7 +1318,7 @@ namespace CaltaLia.NET
             {
                 bRC = false;
                 log.Error("Error " + iReturnCode + " while executing command: " + sCommand + " " + sParameters);
-                log.Error(process.StandardError.ReadToEnd());
+                log.Error(error.Result);
             }
         }
         catch(Exception e)
@@ -1344,6 +1348,10 @@ namespace CaltaLia.NET
                     Arguments = sParameters 
                 } 
             );
+            process.StandardInput.Close();
+            // read both streams while the command runs, else it blocks on a full pipe
+            System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+            System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
             process.WaitForExit();
             int iReturnCode = process.ExitCode;         
 
@@ -1351,7 +1359,7 @@ namespace CaltaLia.NET
             {
                 try
                 {                       
-                    sRC = process.StandardOutput.ReadToEnd();
+                    sRC = output.Result;
                 }
                 catch
                 {
@@ -1361,7 +1369,7 @@ namespace CaltaLia.NET
             else
             {
                 log.Error("Error " + iReturnCode + " while executing command: " + sCommand + " " + sParameters);
-                log.Error(process.StandardError.ReadToEnd());
+                log.Error(error.Result);
             }
         }
         catch(Exception e)
@@ -1387,10 +1395,10 @@ namespace CaltaLia.NET
         startInfo.RedirectStandardOutput = true;
 
         Process p = System.Diagnostics.Process.Start(startInfo);
-        p.WaitForExit();
-
+        System.Threading.Tasks.Task<string> error = p.StandardError.ReadToEndAsync();
         String sOut = p.StandardOutput.ReadToEnd();
-        String sError = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        String sError = error.Result;
 
         returnCode = p.ExitCode;
         log.Debug("Running batch " + batchfile + " returns " + returnCode + " output: " + sOut + " error: " + sError);
