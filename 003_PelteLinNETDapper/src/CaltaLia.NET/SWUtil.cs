@@ -1413,9 +1413,11 @@ namespace CaltaLia.NET
         try
         {
             WebRequest req = WebRequest.Create(URI);
-            WebResponse resp = req.GetResponse();
-            StreamReader sr = new StreamReader(resp.GetResponseStream());        
-            sResponse = sr.ReadToEnd().Trim();
+            using (WebResponse resp = req.GetResponse())
+            using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+            {
+                sResponse = sr.ReadToEnd().Trim();
+            }
         }
         catch(Exception e)
         {
