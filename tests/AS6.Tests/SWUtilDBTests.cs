@@ -52,6 +52,7 @@ insert into tblProject (Projectname, Price, Rate, Created, Counter) values
             Assert.Equal(5000000000L, SWUtilDB.getLongByQuery(cs, "SELECT TOP 1 Counter FROM tblProject ORDER BY Counter DESC", "Counter", -1));
             Assert.Equal(new DateTime(2024, 2, 29, 13, 45, 56), SWUtilDB.getDateTimeByQuery(cs, "SELECT Created FROM tblProject WHERE Projectname = N'alpha'", "Created", DateTime.MinValue));
             Assert.Equal(2.5, SWUtilDB.getDoubleByQuery(cs, "SELECT Rate FROM tblProject WHERE idProject = 1", "Rate", 0));
+            Assert.Equal(5000000000.0, SWUtilDB.getDoubleByQuery(cs, "SELECT Counter FROM tblProject WHERE idProject = 1", "Counter", 0));
             Assert.Equal(12.34m, SWUtilDB.getDecimalByQuery(cs, "SELECT Price FROM tblProject WHERE idProject = 1", "Price", 0));
 
             Assert.Equal(new List<string> { "alpha", "beta" }, SWUtilDB.getStringsByQuery(cs, "SELECT Projectname FROM tblProject ORDER BY idProject", "Projectname", 2));

@@ -81,6 +81,7 @@ namespace AS6.Tests
             Assert.Equal("alpha", SWUtilMySql.getStringByQuery(cs, "select Projectname from tblProject order by idProject", "Projectname", ""));
             Assert.True(SWUtilMySql.existsRecord(cs, "select * from tblProject where Projectname = 'alpha'"));
             Assert.False(SWUtilMySql.existsRecord(cs, "select * from tblProject where Projectname = 'gamma'"));
+            Assert.Equal(2.0, SWUtilMySql.getDoubleByQuery(cs, "select idProject from tblProject where Projectname = 'beta'", "idProject", -1));
 
             using (MySqlConnection con = new MySqlConnection(cs))
             {

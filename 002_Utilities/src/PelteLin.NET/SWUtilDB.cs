@@ -1178,6 +1178,11 @@ namespace PelteLin.NET
                     {
                         dTemp = Convert.ToDouble(reader.GetDecimal(iTemp));
                     }
+                    else if (reader.GetFieldType(iTemp).IsPrimitive)
+                    {
+                        // integer columns
+                        dTemp = Convert.ToDouble(reader.GetValue(iTemp));
+                    }
                 }
             }
             return dTemp;

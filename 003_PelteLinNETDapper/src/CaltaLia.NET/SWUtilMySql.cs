@@ -1495,6 +1495,11 @@ namespace CaltaLia.NET
                     // decimals neeed to be converted to something more general
                     ret = Convert.ToDouble( reader.GetDecimal(ind));
                 }
+                else if (reader.GetFieldType(ind).IsPrimitive)
+                {
+                    // integer columns
+                    ret = Convert.ToDouble(reader.GetValue(ind));
+                }
             }
 
             return ret;
