@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using CaltaLia.NET;
 using MySql.Data.MySqlClient;
@@ -6,7 +8,7 @@ using Xunit;
 
 namespace AS6.Tests
 {
-    // SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing, commands and the SWUtilMySql query helpers
+    // SWUtil tickets, scrambled texts, ISO dates, config defaults, CountHelper timing, text and folder helpers, commands and the SWUtilMySql query helpers
     public class SWUtilTests
     {
         [Fact]
@@ -54,6 +56,25 @@ namespace AS6.Tests
             Assert.Equal(duration, helpers.GetDuration("Copy"));
             Assert.Equal(2, helpers.GetCounter("copy", "ROWS"));
             Assert.Single(helpers);
+        }
+
+        [Fact]
+        public void TextHelpersKeepTheirValuesAndAFailedSubfolderCopyFails()
+        {
+            Assert.Equal("YWJj=", SWUtil.extractParamValue("User=as6;Key=YWJj=", "key"));
+            Assert.Equal("a j", SWUtil.resReplace("$1 $10", new string[] { "a", "b", "c", "d", "e", "f", "g", "h", "i", "j" }));
+            Assert.Equal(new List<string> { "", "say \"hi\"" }, SWUtil.splitByBlank(SWUtil.doubleQuote("") + " " + SWUtil.doubleQuote("say \"hi\"")));
+
+            // a file that is already in the target's subfolder is not overwritten: the copy fails
+            string dir = Path.Combine(Path.GetTempPath(), "as6_dircopy_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "source", "sub"));
+            Directory.CreateDirectory(Path.Combine(dir, "target", "sub"));
+            File.WriteAllText(Path.Combine(dir, "source", "sub", "a.txt"), "new");
+            File.WriteAllText(Path.Combine(dir, "target", "sub", "a.txt"), "old");
+            Assert.False(SWUtil.DirectoryCopy(Path.Combine(dir, "source"), Path.Combine(dir, "target"), true, false));
+            Assert.True(SWUtil.DirectoryCopy(Path.Combine(dir, "source"), Path.Combine(dir, "target"), true, true));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "target", "sub", "a.txt")));
+            Directory.Delete(dir, true);
         }
 
         [Fact]

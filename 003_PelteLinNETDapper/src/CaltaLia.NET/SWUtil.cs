@@ -29,7 +29,7 @@ namespace CaltaLia.NET
         {
             foreach(string p in paramString.Split(';'))
             {
-                string[] kv = p.Split('=');
+                string[] kv = p.Split(new char[] { '=' }, 2);
                 if(string.Compare(kv[0], paramKey, true) == 0 && kv.GetLength(0) > 1)
                 {
                     return(kv[1]);
@@ -843,7 +843,8 @@ namespace CaltaLia.NET
         public static string resReplace(string basestr, string[] arr)
         {
             string s = basestr;
-            for(int i = 0; i < arr.Length; i++)
+            // from the last, so that $1 does not replace the start of $10
+            for(int i = arr.Length - 1; i >= 0; i--)
             {
                 s = s.Replace("$" + Convert.ToString(i+1), arr[i]);
             }
@@ -927,7 +928,7 @@ namespace CaltaLia.NET
             string sr;
             if(String.IsNullOrEmpty(sinput))
             {
-                sr = "\"\"";
+                sr = "";
             }
             else
             {
@@ -1200,7 +1201,10 @@ namespace CaltaLia.NET
                 foreach(DirectoryInfo subdir in dirs)
                 {
                     string temppath = Path.Combine(destDirName, subdir.Name);
-                    DirectoryCopy(subdir.FullName, temppath, copySubDirs, overwrite);
+                    if(!DirectoryCopy(subdir.FullName, temppath, copySubDirs, overwrite))
+                    {
+                        return false;
+                    }
                 }
             }
             brc = true;
@@ -1236,7 +1240,10 @@ namespace CaltaLia.NET
             {
                 foreach(DirectoryInfo subdir in dirs)
                 {
-                    DirectoryDelete(subdir.FullName, delSubDirs, false);
+                    if(!DirectoryDelete(subdir.FullName, delSubDirs, false))
+                    {
+                        return false;
+                    }
                 }
             }
             if(!keepBaseFolder)
