@@ -183,5 +183,22 @@ namespace AS6.Tests
                 Assert.Equal(Rows(ms), Rows(tgt));
             }
         }
+
+        /// <summary>
+        /// MS SQL source: a tinyint above 127 (the stand-in's TINYINT UNSIGNED) arrives whole.
+        /// </summary>
+        [Fact]
+        public void MSSQLSource_TinyintAbove127ArrivesWhole()
+        {
+            string ms = TestDb.Create("as6_sync_ms_tinyint");
+            TestDb.Exec(ms, "CREATE TABLE tblSyncItem (id INT NOT NULL PRIMARY KEY, flag TINYINT UNSIGNED)");
+            TestDb.Exec(ms, "INSERT INTO tblSyncItem VALUES (1, 200), (2, 5)");
+
+            using (var standIn = new MssqlStandInProcess(ms))
+            {
+                Assert.Equal(0, Sync("", source: standIn.ConnectionString));
+            }
+            Assert.Equal(Rows(ms, "id, flag"), Rows(tgt, "id, flag"));
+        }
     }
 }

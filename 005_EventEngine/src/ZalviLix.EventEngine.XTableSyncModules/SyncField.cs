@@ -58,7 +58,8 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
             switch (this.FieldType.ToLower()) {
                 case "char": case "varchar":
                 case "nchar": case "nvarchar":
-                    defstr += this.FieldType.ToUpper() + "(" + (this.MaxLength < 0 ? "8000" : this.MaxLength.ToString()) + ")";
+                    // (n)varchar(max) is longer than a VARCHAR can be
+                    defstr += (this.MaxLength < 0 ? "LONGTEXT" : this.FieldType.ToUpper() + "(" + this.MaxLength + ")");
                     break;
                 case "binary": case "varbinary": // BLOB types and varbinary(max) are longer than a VARBINARY can be (65532)
                     defstr += (this.MaxLength < 0 || this.MaxLength > 65532 ? "LONGBLOB" : this.FieldType.ToUpper() + "(" + this.MaxLength + ")");
@@ -71,7 +72,13 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     defstr += "NUMERIC(19,4)"; break;
                 case "double": case "float": // MySql DOUBLE is normalized to float, MS SQL float is double precision too
                     defstr += "DOUBLE"; break;
-                case "real": case "numeric": case "decimal":
+                case "real": // MS SQL real is single precision
+                    defstr += "FLOAT"; break;
+                case "uniqueidentifier":
+                    defstr += "CHAR(36)"; break;
+                case "timestamp": // MS SQL rowversion, other than the timestamp field of the sync
+                    defstr += "BINARY(8)"; break;
+                case "numeric": case "decimal":
                     defstr += this.FieldType.ToUpper() + "(" + this.Precision + "," + (this.Scale < 0 ? 4 : this.Scale) + ")"; break;
                 case "datetime2":
                     defstr += "DATETIME"; break;
@@ -114,6 +121,8 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     break;
                 case "#timestamp#":
                     defstr += "varchar(30)"; break;
+                case "timestamp": // a rowversion is not written, its value is
+                    defstr += "binary(8)"; break;
                 case "numeric": case "decimal":
                     defstr += this.FieldType + "(" + this.Precision + "," + this.Scale + ")"; break;
                 case "float": case "double": // MySql DOUBLE is normalized to float, MS SQL float is double precision too
