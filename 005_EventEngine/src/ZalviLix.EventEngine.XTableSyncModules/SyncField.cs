@@ -121,7 +121,7 @@ namespace ZalviLix.EventEngine.XTableSyncModules {
                     break;
                 case "#timestamp#":
                     defstr += "varchar(30)"; break;
-                case "timestamp": // a rowversion is not written, its value is
+                case "timestamp": // MS SQL rowversion: the target's own could not be written, binary(8) keeps the value
                     defstr += "binary(8)"; break;
                 case "numeric": case "decimal":
                     defstr += this.FieldType + "(" + this.Precision + "," + this.Scale + ")"; break;
